@@ -1,0 +1,141 @@
+using System;
+using System.Drawing;
+using System.ComponentModel;
+using System.Windows.Forms;
+
+using Wizard.Controls;
+using Wizard.UI;
+
+namespace Troubleshooter
+{
+    /// <summary>
+    /// Summary description for CompletePage.
+    /// </summary>
+    public class CompletePage : Wizard.UI.ExternalWizardPage
+    {
+        private System.Windows.Forms.Label lblSupportFolder;
+		private System.Windows.Forms.TextBox txtSupportFolder;
+		private System.Windows.Forms.Label lblCompressFolder;
+		private System.Windows.Forms.TextBox txtUploadInstructions;
+		private GlobalData LocalWizardGlobalData;
+        /// <summary> 
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
+        /// <summary>
+        /// Receives the shared wizard state by reference and keeps it for later use; the support
+        /// folder path it shows is whatever Main prepared before any page was built.
+        /// </summary>
+        public CompletePage(ref GlobalData WizardGlobalData)
+        {
+            //
+            // Required designer support
+            //
+            InitializeComponent();
+			// Global Values
+            LocalWizardGlobalData = WizardGlobalData;
+			this.wizardSidebar1.SidebarGraphic=(Image)LocalWizardGlobalData.MyManager.GetObject("Sidebar Graphic");
+			// The configured notes hold literal backslash-r-backslash-n sequences, so they are
+			// turned into real line breaks for the multiline box.
+			this.txtUploadInstructions.Text = LocalWizardGlobalData.ProductSpecificUploadNotes.Replace(@"\r\n" , System.Environment.NewLine);
+			//Strings
+			this.lblSupportFolder.Text=LocalWizardGlobalData.MyManager.GetString("Support Data Copied Note");
+			this.lblCompressFolder.Text=LocalWizardGlobalData.MyManager.GetString("Compress Note");
+			// Support Folder
+			this.txtSupportFolder.Text=LocalWizardGlobalData.SupportFolderPath;
+        }
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        protected override void Dispose( bool disposing )
+        {
+            if( disposing )
+            {
+                if ( components != null ) components.Dispose();
+            }
+            base.Dispose( disposing );
+        }
+		#region Component Designer generated code
+
+        private void InitializeComponent()
+		{
+			this.lblSupportFolder = new System.Windows.Forms.Label();
+			this.txtSupportFolder = new System.Windows.Forms.TextBox();
+			this.lblCompressFolder = new System.Windows.Forms.Label();
+			this.txtUploadInstructions = new System.Windows.Forms.TextBox();
+			this.SuspendLayout();
+			// 
+			// wizardSidebar1
+			// 
+			this.wizardSidebar1.Name = "wizardSidebar1";
+			//
+			//lblSupportFolder
+			//
+			this.lblSupportFolder.Location = new System.Drawing.Point(184, 8);
+			this.lblSupportFolder.Name = "lblSupportFolder";
+			this.lblSupportFolder.Size = new System.Drawing.Size(288, 48);
+			this.lblSupportFolder.TabIndex = 1;
+			this.lblSupportFolder.Text = "support data copied successfully.";
+			//
+			//txtSupportFolder
+			//
+			this.txtSupportFolder.Location = new System.Drawing.Point(184, 56);
+			this.txtSupportFolder.Name = "txtSupportFolder";
+			this.txtSupportFolder.ReadOnly = true;
+			this.txtSupportFolder.Size = new System.Drawing.Size(288, 20);
+			this.txtSupportFolder.TabIndex = 2;
+			this.txtSupportFolder.Text = "support folder path";
+			//
+			//lblCompressFolder
+			//
+			this.lblCompressFolder.Location = new System.Drawing.Point(184, 88);
+			this.lblCompressFolder.Name = "lblCompressFolder";
+			this.lblCompressFolder.Size = new System.Drawing.Size(288, 40);
+			this.lblCompressFolder.TabIndex = 3;
+			this.lblCompressFolder.Text = "compress into zip file note";
+			//
+			//txtUploadInstructions
+			//
+			this.txtUploadInstructions.Location = new System.Drawing.Point(184, 136);
+			this.txtUploadInstructions.Multiline = true;
+			this.txtUploadInstructions.Name = "txtUploadInstructions";
+			this.txtUploadInstructions.ReadOnly = true;
+			this.txtUploadInstructions.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
+			this.txtUploadInstructions.Size = new System.Drawing.Size(288, 168);
+			this.txtUploadInstructions.TabIndex = 4;
+			this.txtUploadInstructions.Text = "Upload instructions";
+			
+
+			//
+			// CompletePage
+			// 
+			this.Controls.Add(this.txtUploadInstructions);
+			this.Controls.Add(this.lblCompressFolder);
+			this.Controls.Add(this.txtSupportFolder);
+			this.Controls.Add(this.lblSupportFolder);
+			this.Name = "CompletePage";
+			this.Size = new System.Drawing.Size(496, 320);
+			this.SetActive += new CancelEventHandler(this.CompletePage_SetActive);
+			this.Controls.SetChildIndex(this.lblSupportFolder, 0);
+			this.Controls.SetChildIndex(this.txtSupportFolder, 0);
+			this.Controls.SetChildIndex(this.lblCompressFolder, 0);
+			this.Controls.SetChildIndex(this.txtUploadInstructions, 0);
+			this.Controls.SetChildIndex(this.wizardSidebar1, 0);
+			this.ResumeLayout(false);
+
+		}
+		#endregion
+		/// <summary>
+		/// As the last page, it offers only Back and Finish, so the user cannot go forward or past
+		/// the summary.
+		/// </summary>
+		private void CompletePage_SetActive(object sender, CancelEventArgs e)
+		{
+			SetWizardButtons(WizardButtons.Back | WizardButtons.Finish);
+
+		}
+
+	}
+}
