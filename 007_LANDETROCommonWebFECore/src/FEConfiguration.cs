@@ -478,9 +478,18 @@ namespace LANDETRO.Common.Web.FECore
 			return;
 		}
 
+		/// <summary>
+		/// The parsed node's counterpart in the unexpanded tree, where edits are saved from
+		/// </summary>
+		private XmlNode editableNode(XmlNode node)
+		{
+			return (node == _parsednode) ? _cloneParsednode : node;
+		}
+
 		public XmlNode MoveNodeUp(XmlNode node, bool save)
 		{
 			Trace.WriteLine("Moving node up", _cat);
+			node = editableNode(node);
 			XmlNode prevNode = node.PreviousSibling;
 
 			if(prevNode == null) {
@@ -502,6 +511,7 @@ namespace LANDETRO.Common.Web.FECore
 		public XmlNode MoveNodeDown(XmlNode node, bool save)
 		{
 			Trace.WriteLine("Moving node down", _cat);
+			node = editableNode(node);
 			XmlNode nextNode = node.NextSibling;
 
 			if(nextNode == null) {
@@ -522,6 +532,7 @@ namespace LANDETRO.Common.Web.FECore
 		public XmlNode MoveNodeTop(XmlNode node, bool save)
 		{
 			Trace.WriteLine("Moving node top", _cat);
+			node = editableNode(node);
 
 			if(node.PreviousSibling == null) {
 				Trace.WriteLine("Already first node", _cat);
@@ -542,6 +553,7 @@ namespace LANDETRO.Common.Web.FECore
 		public XmlNode MoveNodeBottom(XmlNode node, bool save)
 		{
 			Trace.WriteLine("Moving node bottom", _cat);
+			node = editableNode(node);
 
 			if(node.NextSibling == null) {
 				Trace.WriteLine("Already last node", _cat);

@@ -18,8 +18,7 @@ namespace LANDETRO.Common.Web.FECore
 		protected String _pathInfo;
 		protected String _appPath;
 		/// <summary>
-		/// _config is never set in this file, so every method that reads it needs it to be assigned
-		/// first.
+		/// _config is set by ParseRequest, which every other method needs to have run first.
 		/// </summary>
 		protected HttpRequest _apprequest = null;
 		protected FEConfiguration _config = null;
@@ -40,6 +39,19 @@ namespace LANDETRO.Common.Web.FECore
 		}
 
 		// Methods
+		public bool ParseRequest()
+		{
+			Trace.WriteLine("Parsing request: " + _origPath, _cat);
+			_config = new FEConfiguration();
+
+			// Parts of the path below the application path, for /app/a/b/page.aspx a, b and page.aspx
+			String appPath = _appPath.TrimEnd('/');
+			String relative = _origPath.Substring(appPath.Length).TrimStart('/');
+			String[] parts = relative.Split('/');
+
+			return _config.ParseTree(parts, appPath, System.Configuration.ConfigurationSettings.AppSettings["PagesPath"]);
+		}
+
 		public String GetOriginalPath()
 		{
 			return _origPath;
