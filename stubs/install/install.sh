@@ -9,3 +9,12 @@ top=$(cd "$here/../.." && pwd)
 host="$top/003_SelraNixMLRemoting/bin/Debug"
 cp "$here/Rules.xml" "$host/"
 echo "installed: configuration service rules in $host"
+
+# DLETrans example host: ProductPath is its own folder
+dle="$top/001_SelraNixMLDLETrans/ExampleHost/bin/Debug"
+cp "$here/registrykey.ini" "$dle/"
+for id in QAS ENG; do
+	mkdir -p "$dle/DLE/$id/outgoing"
+	for n in 1 2; do echo "message $n" > "$dle/DLE/$id/outgoing/$id-$n.eml"; done
+done
+echo "installed: registrykey.ini and the DLE folders in $dle"
