@@ -7,8 +7,10 @@ top=$(cd "$here/../.." && pwd)
 
 # Remoting Host: its settings folder is its own folder
 host="$top/003_SelraNixMLRemoting/bin/Debug"
-cp "$here/Rules.xml" "$host/"
-echo "installed: configuration service rules in $host"
+cp "$here/Rules.xml" "$here/QSSSettings.xml" "$host/"
+rm -f "$host/quarfilters.mdb"
+sqlite3 "$host/quarfilters.mdb" < "$top/002_SelraNixMLQSSDALJetOleDbQuarFilt/quarfilterprops.sql"
+echo "installed: configuration service rules, quarantine store settings and filter database in $host"
 
 # DLETrans example host: ProductPath is its own folder
 dle="$top/001_SelraNixMLDLETrans/ExampleHost/bin/Debug"

@@ -20,9 +20,9 @@ namespace MailSecurity.Tests
 		/// <summary>
 		/// A new database from quarfilterprops.sql; returns the DAL properties that name it.
 		/// </summary>
-		public static Hashtable NewDatabase()
+		public static Hashtable NewDatabase(string dir = null)
 		{
-			string dir = TestServiceHost.NewFolder();
+			dir = dir ?? TestServiceHost.NewFolder();
 			string file = dir + "quarfilters.mdb";
 			using(SqliteConnection c = new SqliteConnection("Data Source=" + file))
 			{

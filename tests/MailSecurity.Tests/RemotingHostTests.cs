@@ -61,8 +61,11 @@ namespace MailSecurity.Tests
 			string dir = ServiceHost.ConfigDir;
 			string tests = Path.GetDirectoryName(typeof(RemotingHostFixture).Assembly.Location);
 			File.Copy(Path.Combine(tests, "Rules.xml"), dir + "Rules.xml");
+			File.Copy(Path.Combine(tests, "QSSSettings.xml"), dir + "QSSSettings.xml");
+			QuarFiltersDalTests.NewDatabase(dir);
 			File.WriteAllText(dir + "RSettings.xml", RemotingHostTests.Settings(
-				RemotingHostTests.Component(true, "SelraNix.ML.CS.dll", "SelraNix.ML.CS.ConfigurationService", "ConfigurationServices")));
+				RemotingHostTests.Component(true, "SelraNix.ML.CS.dll", "SelraNix.ML.CS.ConfigurationService", "ConfigurationServices") +
+				RemotingHostTests.Component(true, "SelraNix.ML.QSS.dll", "SelraNix.ML.QSS.QuarantineStore", "QuarantineStore")));
 			Host = RemotingHostTests.NewHost();
 			Assert.True(Host.Init(ServiceHost));
 			Assert.True(Host.Start());
