@@ -1,9 +1,32 @@
 #!/bin/bash
 # Stand-in for the product's installer: lays down, for a try, the settings and data that the
-# installer would, beside the built programs. Run it after the build, from anywhere.
+# installer would, beside the built programs, and the installation itself under the folder it is
+# given (default /opt/SelraNix) with the registry values that point at it. Run it after the
+# build, from anywhere, as root.
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
 top=$(cd "$here/../.." && pwd)
+root=${1:-/opt/SelraNix}
+
+# The suite (SelraNix) folder with the product (MailSecurity) folder in it
+mkdir -p "$root/Data" "$root/WwwConf" "$root/MailSecurity/Data" "$root/MailSecurity/Logs" "$root/Framework/v4.0.30319/config"
+cp "$here/asettings.xml" "$root/Data/"
+cp "$here/msecml.config" "$root/MailSecurity/"
+echo "$(date) msecmlhost started" > "$root/MailSecurity/Logs/msecmlhost.log"
+ln -sf /etc/mono/4.5/machine.config "$root/Framework/v4.0.30319/config/machine.config"
+[ -e "$root/WwwConf/web.config" ] || cp "$here/web.config" "$root/WwwConf/"
+csharp -e '
+var ms = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\LANDETRO\MailSecurity");
+foreach (var name in new[] { "path", "Path" }) ms.SetValue(name, "'"$root"'/MailSecurity");
+ms.SetValue("WebSiteNum", 1); ms.SetValue("VirtualDir", "MailSecurity"); ms.SetValue("RssVirtualDir", "MailSecurityRss");
+ms.SetValue("WebAddress", "http://localhost/MailSecurity"); ms.SetValue("RssWebAddress", "http://localhost/MailSecurityRss");
+var sn = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\SelraNix");
+foreach (var name in new[] { "path", "Path" }) sn.SetValue(name, "'"$root"'");
+var nf = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\.NETFramework");
+nf.SetValue("InstallRoot", "'"$root"'/Framework/");
+nf.CreateSubKey(@"policy\v4.0").SetValue("30319", "30319-30319");
+'
+echo "installed: $root and its registry values"
 
 # Remoting Host: its settings folder is its own folder
 host="$top/003_SelraNixMLRemoting/bin/Debug"

@@ -234,7 +234,7 @@ public partial class SystemInformation : InternalWizardPage
 			// Pages 1 to Count-2 supply their answers; the first and last pages are skipped.
 			for(int i = 1; i < ((WizardSheet)ParentForm).Pages.Count - 1; i++)
 			{
-				sw.Write(((InternalWizardPage)((WizardSheet)ParentForm).Pages[i]).AnswersString);
+				sw.Write(((InternalWizardPage)((WizardSheet)ParentForm).Pages[i]).OutputInformation);
 			} //end of for - Pages
 
 			sw.Flush();
@@ -330,14 +330,9 @@ public partial class SystemInformation : InternalWizardPage
 
 			}
 
-			//This puts the highlite near the bottom of the listbox
-			if(ClassCounter > 3)
-			{
-				DataCollectionList.TopIndex = ClassCounter - 3;
-			}
-
-			//Check this completed item
-			DataCollectionList.SetItemCheckState(ClassCounter, CheckState.Checked);
+			// The list is scrolled and ticked on the thread that owns it, like the Next click below;
+			// scrolling it from this thread can hang the window.
+			DataCollectionList.Invoke(new CheckCollectedClassHandler(CheckCollectedClass), new object[] { ClassCounter });
 			ClassCounter++;
 
 		} //End of for - DataCollectionNode
@@ -1876,6 +1871,20 @@ public partial class SystemInformation : InternalWizardPage
 		return Output;
 	}
 	#endregion
+
+	private delegate void CheckCollectedClassHandler(int ClassCounter);
+
+	private void CheckCollectedClass(int ClassCounter)
+	{
+			//This puts the highlite near the bottom of the listbox
+			if(ClassCounter > 3)
+			{
+				DataCollectionList.TopIndex = ClassCounter - 3;
+			}
+
+			//Check this completed item
+			DataCollectionList.SetItemCheckState(ClassCounter, CheckState.Checked);
+	}
 
 	private void ClickTheNextButton()
 	{
