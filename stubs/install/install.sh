@@ -25,6 +25,17 @@ foreach (var name in new[] { "path", "Path" }) sn.SetValue(name, "'"$root"'");
 var nf = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\.NETFramework");
 nf.SetValue("InstallRoot", "'"$root"'/Framework/");
 nf.CreateSubKey(@"policy\v4.0").SetValue("30319", "30319-30319");
+var dle = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"CLSID\{6A1D3F2E-0B7C-4E55-9C1A-3D2F60E1A001}");
+dle.SetValue("", "DLEManage Class"); dle.CreateSubKey("ProgID").SetValue("", "DLELib.DLEManage");
+dle.CreateSubKey("InprocServer32").SetValue("", @"'"$root"'/MailSecurity\DLELib.dll");
+var jet = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"CLSID\{6A1D3F2E-0B7C-4E55-9C1A-3D2F60E1A002}");
+jet.SetValue("", "JetMan Class"); jet.CreateSubKey("ProgID").SetValue("", "LANDETRO.Common.JetMaintenance.JetMan");
+jet.CreateSubKey("InprocServer32").SetValue("", @"'"$root"'/MailSecurity\JetMaintenance.dll");
+'
+# Two entries in the event log as Mono keeps it (MONO_EVENTLOG_TYPE=local)
+MONO_EVENTLOG_TYPE=local csharp -e '
+System.Diagnostics.EventLog.WriteEntry("MailSecurity", "MailSecurity installed in '"$root"'", System.Diagnostics.EventLogEntryType.Information, 4100);
+System.Diagnostics.EventLog.WriteEntry("MailSecurity", "Quarantine store: database compacted", System.Diagnostics.EventLogEntryType.Warning, 4102);
 '
 echo "installed: $root and its registry values"
 

@@ -22,7 +22,7 @@ namespace MailSecurity.Tests
 	{
 		static MethodInfo Main = typeof(program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
 
-		string dir = TestServiceHost.NewFolder();
+		internal string dir = TestServiceHost.NewFolder();
 
 		/// <summary>
 		/// A product folder in a suite folder, named by two registry keys, and a troublecfg.xml
@@ -185,17 +185,11 @@ namespace MailSecurity.Tests
 			}
 		}
 
-		[Fact]
-		public void ReportSectionsComeFromTheConfigurationFoldersAndRegistry()
+		/// <summary>
+		/// The report sections that SystemInformation's collectors write for each Class.
+		/// </summary>
+		internal string Collect(XmlDocument cfg)
 		{
-			XmlDocument cfg = new XmlDocument();
-			cfg.Load(Install(Sections));
-			Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\.NETFramework").SetValue("InstallRoot", dir + "fw/");
-			Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\.NETFramework\policy\v4.0").SetValue("30319", "30319-30319");
-			Directory.CreateDirectory(dir + "fw/v4.0.30319/config");
-			File.WriteAllText(dir + "fw/v4.0.30319/config/machine.config", "<configuration />");
-			Environment.SetEnvironmentVariable("MS_TEST_UNSET", null);
-
 			GlobalData data = new GlobalData();
 			data.MyManager = new ResourceManager("Troubleshooter.resources", typeof(program).Assembly);
 			data.SupportFolderPath = dir + "support";
@@ -208,7 +202,28 @@ namespace MailSecurity.Tests
 			foreach(XmlNode c in cfg.SelectNodes("//Class"))
 				typeof(SystemInformation).GetMethod("Collect" + c.SelectSingleNode("Heading").InnerText, BindingFlags.NonPublic | BindingFlags.Instance)
 					.Invoke(si, new object[] { c, sw });
-			string r = Encoding.UTF8.GetString(ms.ToArray());
+			return Encoding.UTF8.GetString(ms.ToArray());
+		}
+
+		internal string Collect(string classes)
+		{
+			XmlDocument cfg = new XmlDocument();
+			cfg.Load(Install(classes));
+			return Collect(cfg);
+		}
+
+		[Fact]
+		public void ReportSectionsComeFromTheConfigurationFoldersAndRegistry()
+		{
+			XmlDocument cfg = new XmlDocument();
+			cfg.Load(Install(Sections));
+			Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\.NETFramework").SetValue("InstallRoot", dir + "fw/");
+			Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\.NETFramework\policy\v4.0").SetValue("30319", "30319-30319");
+			Directory.CreateDirectory(dir + "fw/v4.0.30319/config");
+			File.WriteAllText(dir + "fw/v4.0.30319/config/machine.config", "<configuration />");
+			Environment.SetEnvironmentVariable("MS_TEST_UNSET", null);
+
+			string r = Collect(cfg);
 
 			Assert.Contains(string.Format("[{0,-26}] :: [{1}]\r\n", "PATH", Environment.GetEnvironmentVariable("PATH")), r);
 			Assert.DoesNotContain("[HOME", r);
@@ -221,6 +236,68 @@ namespace MailSecurity.Tests
 			Assert.Contains(string.Format("\t{0,-48} - {1,18} bytes - ", "product.config", 17), r);
 			Assert.Contains(string.Format("\t{0,-48} - {1,18} bytes - ", "product.log", 7), r);
 			Assert.Equal("<configuration />", File.ReadAllText(dir + "support/v4.0.30319/config/machine.config"));
+		}
+	}
+
+	/// <summary>
+	/// The sections that query WMI, answered by the WMI stand-in from this machine.
+	/// </summary>
+	[Collection("WorkingDirectory")]
+	public class TroubleshooterWmiTests
+	{
+		TroubleshooterTests ts = new TroubleshooterTests();
+
+		static string Item(string key, params string[] properties)
+		{
+			string item = "<item><displaylabel>Label</displaylabel><namespace>root\\cimv2</namespace><key>" + key + "</key><query>" + key +
+				"</query><checked>1</checked><numRows>0</numRows>";
+			foreach(string p in properties) item += "<property>" + p + "</property>";
+			return item + "</item>";
+		}
+
+		[Fact]
+		public void OperatingSystemSection()
+		{
+			string r = ts.Collect("<Class><Heading>OSI</Heading>" + Item("SELECT Caption, Version, TotalVisibleMemorySize FROM Win32_OperatingSystem", "Caption", "Version", "TotalVisibleMemorySize") +
+				Item("SELECT * FROM Win32_NoSuchClass", "Caption") + "</Class>");
+			Assert.Contains(string.Format("[{0,-26}] :: [{1}]\r\n", "Version", File.ReadAllText("/proc/sys/kernel/osrelease").Trim()), r);
+			Assert.Matches(@"\[TotalVisibleMemorySize\s*\] :: \[[1-9]\d*\]", r);
+			Assert.Contains("Label\r\n\r\nWMI Query failed.", r);
+		}
+
+		[Fact]
+		public void RunningProcessesSection()
+		{
+			int me = System.Diagnostics.Process.GetCurrentProcess().Id;
+			string r = ts.Collect("<Class><Heading>RPI</Heading>" + Item("SELECT Name, ProcessId, CommandLine FROM Win32_Process WHERE ProcessId = " + me + " AND Name LIKE 'mono%'",
+				"Name", "ProcessId", "CommandLine") + "</Class>");
+			Assert.Contains(string.Format("{0,19}{1,19}\r\n", "Name", "ProcessId"), r);
+			Assert.Matches(string.Format(@"\s+mono\S*\s+{0}\r\n", me), r);
+			Assert.Contains("CommandLine           :: ", r);
+			Assert.Contains("xunit.console.exe", r);
+		}
+
+		[Fact]
+		public void EventLogSection()
+		{
+			Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + TestServiceHost.NewFolder());
+			System.Diagnostics.EventLog.WriteEntry("MailSecurityTests", "Quarantine store started", System.Diagnostics.EventLogEntryType.Warning, 4102);
+			string r = ts.Collect("<Class><Heading>CEL</Heading>" + Item("SELECT Logfile, EventCode, SourceName, Type, Message FROM Win32_NTLogEvent WHERE Logfile = 'Application'",
+				"EventCode", "SourceName", "Type", "Message") + "</Class>");
+			Assert.Contains(string.Format("{0,-16}{1,-16}{2,-16}\r\n\r\n", "EventCode", "SourceName", "Type"), r);
+			Assert.Contains(string.Format("{0,-16}{1,-16}{2,-16}\r\nQuarantine store started\r\n", 4102, "MailSecurityTests", "Warning"), r);
+		}
+
+		[Fact]
+		public void ComObjectsSection()
+		{
+			string clsid = "{" + Guid.NewGuid() + "}";
+			Registry.ClassesRoot.CreateSubKey(@"CLSID\" + clsid + @"\InprocServer32").SetValue("", ts.dir + "suite/product/dlelib.dll");
+			Registry.ClassesRoot.CreateSubKey(@"CLSID\{00000000-0000-0000-0000-0000000000AA}\InprocServer32").SetValue("", "/elsewhere/other.dll");
+			string r = ts.Collect("<Class><Heading>COI</Heading>" + Item("SELECT ComponentId, InprocServer32 FROM Win32_ClassicCOMClassSetting WHERE InprocServer32 LIKE '[$prodRoot$]%'",
+				"ComponentId", "InprocServer32") + "</Class>");
+			Assert.Contains(string.Format("{0,-40}{1,-64}\r\n\r\n{2,-40}{3,-64}\r\n", "ComponentId", "InprocServer32", clsid, ts.dir + "suite/product/dlelib"), r);
+			Assert.DoesNotContain("other", r);
 		}
 	}
 
