@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Xml;
 using Microsoft.Win32;
-using SelraNix.ML.CS.General;
 
 namespace MSecUIMode
 {

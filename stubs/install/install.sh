@@ -14,16 +14,30 @@ cp "$here/asettings.xml" "$root/Data/"
 cp "$here/msecml.config" "$root/MailSecurity/"
 echo "$(date) msecmlhost started" > "$root/MailSecurity/Logs/msecmlhost.log"
 ln -sf /etc/mono/4.5/machine.config "$root/Framework/v4.0.30319/config/machine.config"
-[ -e "$root/WwwConf/web.config" ] || cp "$here/web.config" "$root/WwwConf/"
+# The web front end in local mode, its IIS mode settings kept aside, the RSS feeds' application
+mkdir -p "$root/MailSecurity/WwwRss" "$root/MiddleLayer" "$root/MailSecurity/MiddleLayer"
+cp "$top/WwwConf/web.config" "$root/WwwConf/web.config"
+cp "$here/web.config.iis" "$root/WwwConf/web.config.iis"
+rm -f "$root/WwwConf/web.config.cassini"
+cp "$here/WwwRss.web.config" "$root/MailSecurity/WwwRss/web.config"
+# The services' settings with their debug log listeners, and the service states
+cp "$here/Attendant.exe.config" "$root/SelraNix.Autoupdater.service.exe.config"
+cp "$here/Attendant.exe.config" "$root/MiddleLayer/SelraNix.ML.SVC.Attendant.exe.config"
+cp "$here/Attendant.exe.config" "$root/MailSecurity/MiddleLayer/SelraNix.ML.SVC.Attendant.exe.config"
+cp "$here/services.xml" "$root/services.xml"
+# The directory: IIS metabase, domain, this machine's accounts
+sed -e "s|@ROOT@|$root|g" -e "s|@MACHINE@|$(hostname)|g" "$here/directory.xml" > "$root/directory.xml"
 csharp -e '
 var ms = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\LANDETRO\MailSecurity");
-foreach (var name in new[] { "path", "Path" }) ms.SetValue(name, "'"$root"'/MailSecurity");
+foreach (var name in new[] { "path", "Path" }) ms.SetValue(name, "'"$root"'/MailSecurity/");
 ms.SetValue("WebSiteNum", 1); ms.SetValue("VirtualDir", "MailSecurity"); ms.SetValue("RssVirtualDir", "MailSecurityRss");
-ms.SetValue("WebAddress", "http://localhost/MailSecurity"); ms.SetValue("RssWebAddress", "http://localhost/MailSecurityRss");
+ms.SetValue("WebAddress", "http://mail.localhost:8080/MailSecurity"); ms.SetValue("RssWebAddress", "http://mail.localhost:8080/MailSecurityRss");
 var sn = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\SelraNix");
-foreach (var name in new[] { "path", "Path" }) sn.SetValue(name, "'"$root"'");
+foreach (var name in new[] { "path", "Path" }) sn.SetValue(name, "'"$root"'/");
 var nf = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\.NETFramework");
 nf.SetValue("InstallRoot", "'"$root"'/Framework/");
+ms.CreateSubKey("Config").SetValue("Debug", 0); sn.CreateSubKey("Config").SetValue("Debug", 0);
+sn.CreateSubKey(@"WwwConf\Config").SetValue("Debug", 1);
 nf.CreateSubKey(@"policy\v4.0").SetValue("30319", "30319-30319");
 var dle = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"CLSID\{6A1D3F2E-0B7C-4E55-9C1A-3D2F60E1A001}");
 dle.SetValue("", "DLEManage Class"); dle.CreateSubKey("ProgID").SetValue("", "DLELib.DLEManage");
