@@ -111,17 +111,17 @@ namespace MailSecurity.Tests
 		{
 			ConfigurationService cs = (ConfigurationService)Activator.GetObject(typeof(ConfigurationService), "tcp://localhost:8013/ConfigurationServices");
 			IRule rule = cs.Read("Rule://general/<General>");
-			Assert.Equal(0, Convert.ToInt32(rule.GetValue("UIMODE")));
-			rule.SetValue("UIMODE", 1);
+			Assert.Equal(1, Convert.ToInt32(rule.GetValue("UIMODE")));
+			rule.SetValue("UIMODE", 0);
 			cs.Write(rule, false);
 			rule.Close();
-			Assert.Equal(1, Convert.ToInt32(cs.Read("Rule://general/<General>").GetValue("UIMODE")));
+			Assert.Equal(0, Convert.ToInt32(cs.Read("Rule://general/<General>").GetValue("UIMODE")));
 			Assert.Equal(2, cs.Read("Rule://vse_plugins/plugins").GetValueEx("VSE_PLUGIN").Count);
 
 			// the next start of the service finds the change
 			ConfigurationService restarted = new ConfigurationService();
 			Assert.True(restarted.Init(fixture.ServiceHost.ConfigDir));
-			Assert.Equal("1", restarted.Read("Rule://general/<General>").GetValue("UIMODE"));
+			Assert.Equal("0", restarted.Read("Rule://general/<General>").GetValue("UIMODE"));
 			Assert.Throws<ArgumentException>(() => restarted.Read("Rule://none/none"));
 		}
 
