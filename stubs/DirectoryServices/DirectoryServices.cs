@@ -197,6 +197,9 @@ namespace System.DirectoryServices
 		/// </summary>
 		public DirectoryEntry Add(string name, string schemaClassName)
 		{
+			foreach(DirectoryEntry child in this)
+				if(string.Compare(child.Name, name, true) == 0)
+					throw new COMException("The object already exists.", unchecked((int)0x80071392));
 			XmlElement e = parent.Element.OwnerDocument.CreateElement("Entry");
 			e.SetAttribute("Name", name);
 			e.SetAttribute("SchemaClass", schemaClassName);

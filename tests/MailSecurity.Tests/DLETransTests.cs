@@ -20,6 +20,7 @@ namespace MailSecurity.Tests
 		[Fact]
 		public void InitStartStopAndDispose()
 		{
+			TestEnvironment.KeepAppSettings();
 			Directory.CreateDirectory("dle");
 			File.Copy("registrykey.ini", "dle/registrykey.ini", true);
 			DLETrans plugin = new DLETrans();
@@ -39,6 +40,7 @@ namespace MailSecurity.Tests
 		[Fact]
 		public void InitFailsAndLogsWithoutSettings()
 		{
+			TestEnvironment.KeepAppSettings();
 			Directory.CreateDirectory("dle");
 			File.Delete("dle/registrykey.ini");
 			StringWriter output = new StringWriter();

@@ -33,6 +33,7 @@ namespace MailSecurity.Tests
 
 		public FEHostTests()
 		{
+			TestEnvironment.KeepAppSettings();
 			File.WriteAllText(Path.Combine(Environment.CurrentDirectory, "FEConfig.test.xml"), Tree);
 		}
 

@@ -22,6 +22,7 @@ namespace MailSecurity.Tests
 		/// </summary>
 		public static Hashtable NewDatabase(string dir = null)
 		{
+			TestEnvironment.KeepAppSettings();
 			dir = dir ?? TestServiceHost.NewFolder();
 			string file = dir + "quarfilters.mdb";
 			using(SqliteConnection c = new SqliteConnection("Data Source=" + file))

@@ -18,9 +18,14 @@ namespace MailSecurity.Tests
 		HashSet<Form> closed = new HashSet<Form>();
 
 		public WinFormsHarness(MethodInfo main, params object[] args)
+			: this(() => main.Invoke(null, args.Length == 0 ? null : args))
+		{
+		}
+
+		public WinFormsHarness(ThreadStart start)
 		{
 			closed.UnionWith(OpenForms());
-			ui = new Thread(() => main.Invoke(null, args.Length == 0 ? null : args));
+			ui = new Thread(start);
 			ui.SetApartmentState(ApartmentState.STA);
 			ui.Start();
 		}
@@ -44,6 +49,40 @@ namespace MailSecurity.Tests
 		}
 
 		/// <summary>
+		/// Waits for an open form with the given caption.
+		/// </summary>
+		public Form WaitFor(string text, int seconds = 20)
+		{
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while(DateTime.Now < end)
+			{
+				foreach(Form f in OpenForms())
+				{
+					if(f.Text == text && f.Visible && !closed.Contains(f)) return f;
+					CloseMessageBox(f);
+				}
+				Thread.Sleep(100);
+			}
+			throw new TimeoutException("No " + text + " was shown");
+		}
+
+		/// <summary>
+		/// Waits for the next message box, closes it and returns its text.
+		/// </summary>
+		public string WaitForMessage(int seconds = 20)
+		{
+			int seen = Messages.Count;
+			DateTime end = DateTime.Now.AddSeconds(seconds);
+			while(Messages.Count == seen)
+			{
+				Assert.True(DateTime.Now < end, "No message was shown");
+				foreach(Form f in OpenForms()) CloseMessageBox(f);
+				Thread.Sleep(100);
+			}
+			return Messages[seen];
+		}
+
+		/// <summary>
 		/// Waits for Main to return, closing and recording the message boxes it shows.
 		/// </summary>
 		public void WaitForExit(int seconds = 20)
@@ -62,6 +101,30 @@ namespace MailSecurity.Tests
 		public static void On(Control c, Action action)
 		{
 			c.Invoke(new MethodInvoker(action));
+		}
+
+		/// <summary>
+		/// Runs the action on the form's thread without waiting, for one that opens a dialog.
+		/// </summary>
+		public static void Post(Control c, Action action)
+		{
+			c.BeginInvoke(new MethodInvoker(action));
+		}
+
+		/// <summary>
+		/// A click on a checkbox as the user makes it: Click turns its state and is raised.
+		/// </summary>
+		public static void Click(CheckBox c)
+		{
+			typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
+		}
+
+		/// <summary>
+		/// A click on a button, raised on its thread without waiting, for one that opens a dialog.
+		/// </summary>
+		public static void Press(Button b)
+		{
+			Post(b, () => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(b, new object[] { EventArgs.Empty }));
 		}
 
 		public static T Find<T>(Control c, string name) where T : Control
