@@ -116,7 +116,7 @@ namespace MSecUIMode
 		/// </summary>
 		private void PlaceEmbeddedControls()
 		{
-			if(this.View != View.Details)
+			if(this.View != View.Details || this.IsDisposed || !this.IsHandleCreated)
 				return;
 			foreach(EmbeddedControl ec in _embeddedControls)
 			{

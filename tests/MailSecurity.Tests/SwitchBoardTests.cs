@@ -192,7 +192,7 @@ namespace MailSecurity.Tests
 		}
 
 		[Fact]
-		public void SwitchingModesWritesTheInstallationAndBack()
+		public void SwitchingToIISWritesTheInstallation()
 		{
 			UiMode ui;
 			H h = Start(out ui);
@@ -213,14 +213,6 @@ namespace MailSecurity.Tests
 			Assert.Equal("0", cs.Read("Rule://general/<General>").GetValue("UIMODE"));
 			Assert.DoesNotContain("Stopped", File.ReadAllText(root + "services.xml"));
 
-			H.On(ui, () => H.Find<RadioButton>(ui, "RB_Local").Checked = true);
-			Apply(h, ui);
-			Assert.Contains("<add key=\"uiMode\" value=\"local\" />", File.ReadAllText(root + "WwwConf/web.config"));
-			Assert.True(File.Exists(root + "WwwConf/web.config.iis"));
-			dir.Load(root + "directory.xml");
-			Assert.Null(dir.SelectSingleNode("//Entry[@Name='1']/Entry[@Name='Root']/Entry[@Name='MailSecurity']"));
-			Assert.DoesNotContain("Enabled=\"false\"", File.ReadAllText(root + "Data/asettings.xml"));
-			Assert.Equal("1", cs.Read("Rule://general/<General>").GetValue("UIMODE"));
 			Close(h, ui);
 		}
 

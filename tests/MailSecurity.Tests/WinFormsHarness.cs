@@ -90,7 +90,12 @@ namespace MailSecurity.Tests
 			DateTime end = DateTime.Now.AddSeconds(seconds);
 			while(!ui.Join(100))
 			{
-				Assert.True(DateTime.Now < end, "Main did not return");
+				if(DateTime.Now >= end)
+				{
+					string open = "";
+					foreach(Form f in OpenForms()) open += f.GetType().Name + " '" + f.Text + "' " + f.Visible + "; ";
+					Assert.True(false, "Main did not return; open: " + open);
+				}
 				foreach(Form f in OpenForms()) CloseMessageBox(f);
 			}
 		}
