@@ -33,11 +33,6 @@ namespace SelraNix.Exceptions
 			iEventID = info.GetInt32("iEventID");
 		}
 
-		public string LocalizedID
-		{
-			get { return strLocalizedID; }
-		}
-
 		public int EventID
 		{
 			get { return iEventID; }

@@ -28,10 +28,5 @@ namespace SelraNix.ML.QSS.DAL.JET.QuarFilters
 			table.PrimaryKey = new DataColumn[] { table.Columns["fltid"] };
 			this.Tables.Add(table);
 		}
-
-		public DataTable quarfilterprops
-		{
-			get { return this.Tables["quarfilterprops"]; }
-		}
 	}
 }

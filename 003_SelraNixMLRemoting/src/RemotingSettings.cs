@@ -45,11 +45,6 @@ namespace SelraNix.ML.Remoting
 				get { return (RemotingRow)this.Rows[index]; }
 			}
 
-			public IEnumerator GetEnumerator()
-			{
-				return this.Rows.GetEnumerator();
-			}
-
 			protected override Type GetRowType()
 			{
 				return typeof(RemotingRow);
@@ -82,11 +77,6 @@ namespace SelraNix.ML.Remoting
 				this.Columns.Add("GCName", typeof(string));
 				this.Columns.Add("RemotableObject", typeof(string));
 				this.Columns.Add("URI", typeof(string));
-			}
-
-			public ComponentRow this[int index]
-			{
-				get { return (ComponentRow)this.Rows[index]; }
 			}
 
 			public IEnumerator GetEnumerator()

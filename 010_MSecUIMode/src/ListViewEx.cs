@@ -33,7 +33,6 @@ namespace MSecUIMode
 			ec.Column = col;
 			ec.Row = row;
 			_embeddedControls.Add(ec);
-			c.Click += new EventHandler(embeddedControl_Click);
 			this.Controls.Add(c);
 			c.BringToFront();
 			PlaceEmbeddedControls();
@@ -45,7 +44,6 @@ namespace MSecUIMode
 			{
 				if(ec.Control == c)
 				{
-					c.Click -= new EventHandler(embeddedControl_Click);
 					this.Controls.Remove(c);
 					_embeddedControls.Remove(ec);
 					return;
@@ -133,19 +131,6 @@ namespace MSecUIMode
 				int headerBottom = this.Items.Count > 0 && this.TopItem != null ? this.TopItem.Bounds.Top : 0;
 				ec.Control.Bounds = cell;
 				ec.Control.Visible = cell.Top >= headerBottom && cell.Bottom <= this.ClientRectangle.Bottom;
-			}
-		}
-
-		private void embeddedControl_Click(object sender, EventArgs e)
-		{
-			// A click in a cell selects its row, as a click on the row would.
-			foreach(EmbeddedControl ec in _embeddedControls)
-			{
-				if(ec.Control == sender && ec.Row < this.Items.Count)
-				{
-					this.Items[ec.Row].Selected = true;
-					this.Items[ec.Row].Focused = true;
-				}
 			}
 		}
 
