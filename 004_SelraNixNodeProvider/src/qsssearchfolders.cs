@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Collections;
 using System.Web;
 
-using SelraNix.ML.Configuration;
 using SelraNix.ML.QSS;
 
 namespace SelraNix.NodeProvider 

@@ -8,7 +8,6 @@ using System.Xml.Schema;
 
 
 using SelraNix.ML.CS;
-using SelraNix.ML.Configuration;
 
 namespace SelraNix.NodeProvider 
 {
