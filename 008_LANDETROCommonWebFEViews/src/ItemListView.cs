@@ -1659,9 +1659,10 @@ namespace LANDETRO.Common.Web.FEViews
 						itemCommand = loadString.Substring(loadString.LastIndexOf("ctl")+3);	
 					}
 
-					// Context menu postbacks use the target "ID:cmN". The raw argument, for
-					// example "cm3_i2", is handed on as the context command.
-					if(loadString.IndexOf(this.ID) != -1 && loadString.IndexOf(this.ID + ":cm") != -1)
+					// Context menu postbacks use the target "ID:cmN", or "ID$cmN" with the newer
+					// naming that the menu scripts post. The raw argument, for example "cm3_i2",
+					// is handed on as the context command.
+					if(loadString.IndexOf(this.ID) != -1 && (loadString.IndexOf(this.ID + ":cm") != -1 || loadString.IndexOf(this.ID + "$cm") != -1))
 					{
 						contextCommand = argValue[0];	
 					}

@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<input type="checkbox" id="chkAll" />
