@@ -1406,6 +1406,7 @@ namespace LANDETRO.Common.Web.FEViews
 			{
 				this.Controls.Clear();	//initialize
 				this.numTableItems = 0;			
+				this.PlaceHolder1 = null;	// cleared with the controls; the rows' events add a new one for the menu
 			}
 
 			this.dataBound = true;

@@ -90,6 +90,8 @@
 <form id="Form1" runat="server">
 <p id="command"><%= Server.HtmlEncode(Command) %></p>
 <p id="selected"><%= Server.HtmlEncode(Selected) %></p>
+<%-- Under Mono the DataGrid makes its (hidden) pager rows only with AllowPaging, and with them its
+     rows are named from ctl03 on, as ItemListView reads them back --%>
 <fe:ItemListView id="grid" runat="server" AllowSorting="true" AllowPaging="true" PagerStyle-Visible="false" OnChangePage="grid_ChangePage" OnSortPage="grid_SortPage" OnItemPage="grid_ItemPage" OnContextClick="grid_ContextClick">
 	<ItemStyle CssClass="optiontable_cell_item" />
 	<AlternatingItemStyle CssClass="optiontable_cell_item_alt" />

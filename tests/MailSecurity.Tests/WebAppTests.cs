@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using System.Web.Hosting;
@@ -20,19 +22,33 @@ namespace MailSecurity.Tests
 			public int Status = 200;
 			public ManualResetEvent Done = new ManualResetEvent(false);
 			string path;
-			public Request(string page, string query, TextWriter output) : base(page, query, output) { path = HttpRuntime.AppDomainAppVirtualPath + "/" + page; }
+			byte[] body;
+			public Request(string page, string query, string form, TextWriter output) : base(page, query, output)
+			{
+				path = HttpRuntime.AppDomainAppVirtualPath + "/" + page;
+				body = form == null ? null : Encoding.UTF8.GetBytes(form);
+			}
 			public override string GetUriPath() { return path; }
 			public override string GetFilePath() { return path; }
 			public override string GetPathInfo() { return ""; }
 			public override string GetFilePathTranslated() { return MapPath(path); }
+			public override string GetHttpVerbName() { return body == null ? "GET" : "POST"; }
+			public override string GetKnownRequestHeader(int index)
+			{
+				if(body != null && index == HeaderContentType) return "application/x-www-form-urlencoded";
+				if(body != null && index == HeaderContentLength) return body.Length.ToString();
+				return base.GetKnownRequestHeader(index);
+			}
+			public override byte[] GetPreloadedEntityBody() { return body; }
+			public override bool IsEntireEntityBodyIsPreloaded() { return true; }
 			public override void SendStatus(int statusCode, string statusDescription) { Status = statusCode; }
 			public override void EndOfRequest() { Done.Set(); }
 		}
 
-		public string Get(string page, string query, out int status)
+		public string Get(string page, string query, string form, out int status)
 		{
 			StringWriter output = new StringWriter();
-			Request request = new Request(page, query, output);
+			Request request = new Request(page, query, form, output);
 			HttpRuntime.ProcessRequest(request);
 			request.Done.WaitOne(60000);
 			status = request.Status;
@@ -69,7 +85,7 @@ namespace MailSecurity.Tests
 		static string Get(string path, int expected, string query = "")
 		{
 			int status;
-			string page = Host.Get(path, query, out status);
+			string page = Host.Get(path, query, null, out status);
 			Assert.Equal(expected, status);
 			return page;
 		}
@@ -136,6 +152,63 @@ namespace MailSecurity.Tests
 			finally {
 				File.WriteAllText(config, text);
 			}
+		}
+
+		/// <summary>
+		/// Posts the example page of ItemListView back as its scripts do: its hidden fields, the
+		/// event target and argument, and the given fields
+		/// </summary>
+		static string PostBack(string page, string target, string argument, params string[] fields)
+		{
+			string form = "__EVENTTARGET=" + HttpUtility.UrlEncode(target) + "&__EVENTARGUMENT=" + HttpUtility.UrlEncode(argument);
+			foreach(Match hidden in Regex.Matches(page, "name=\"(__[A-Z]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+				if(hidden.Groups[1].Value.StartsWith("__VIEWSTATE") || hidden.Groups[1].Value == "__EVENTVALIDATION")
+					form += "&" + hidden.Groups[1].Value + "=" + HttpUtility.UrlEncode(HttpUtility.HtmlDecode(hidden.Groups[2].Value));
+			for(int i = 0; i < fields.Length; i += 2)
+				form += "&" + HttpUtility.UrlEncode(fields[i]) + "=" + fields[i + 1];
+			int status;
+			page = Host.Get("mailsecurity/items.aspx", "", form, out status);
+			Assert.Equal(200, status);
+			return page;
+		}
+
+		static string Command(string page)
+		{
+			return Regex.Match(page, "<p id=\"command\">(.*?)</p>").Groups[1].Value + "|" + Regex.Match(page, "<p id=\"selected\">(.*?)</p>").Groups[1].Value;
+		}
+
+		static string Navigator(string page)
+		{
+			return Regex.Replace(Regex.Match(page, "pagenavigator\">(.*?)</td>").Groups[1].Value, "<A (id=grid_(\\w+) )?(disabled|href=\"javascript:__doPostBack\\('grid\\$Pages\\$','(\\w+)'\\)\")>[^<]*</A>",
+				m => m.Groups[3].Value == "disabled" ? "(" + m.Groups[2].Value + ")" : m.Groups[4].Value).Replace("&nbsp;", " ").Trim();
+		}
+
+		[Fact]
+		public void ItemListViewPagesSortsRaisesItsCommandsAndReadsTheTickedRows()
+		{
+			string page = Get("mailsecurity/items.aspx", 200);
+			Assert.Matches("<tr id=\"grid_ctl03\"[^>]*>\\s*<td class=\"optiontable_cell_item\"><input name=\"grid\\$ctl03\\$ctl00\\$hiddenRowValue\"", page);
+			Assert.Contains("<input type=\"checkbox\" id=\"chkAll\" />", page);
+			Assert.Contains("grid_itemStyleArray[0] = \"optiontable_cell_item_flagged\";grid_itemOverStyleArray[0] = \"optiontable_cell_item_hover\";", page);
+			Assert.Contains("<INPUT id=grid_rowChoice type=hidden value=-1 name=grid:rowChoice>", page);
+			Assert.Contains("__doPostBack(&#39;grid$cm0&#39;,&#39;cm0_i2&#39;)", page);
+			Assert.Equal("Page (prevPageLink) (firstPage) jp2 jp3  ... lp np", Navigator(page));
+
+			page = PostBack(page, "grid$Pages$", "jp5");
+			Assert.Equal("ChangePage jumpTo-5|", Command(page));
+			Assert.Equal("Page pp fp  ... jp3 jp4 () lp np", Navigator(page));
+			page = PostBack(page, "grid$Pages$", "lp");
+			Assert.Equal("Page pp fp  ... jp4 jp5 (LastPage) (nextPageLink)", Navigator(page));
+			Assert.Contains("<td>Message 12</td>", page);
+			Assert.Contains("<div id=\"cm0\"", page);
+			Assert.Equal("ChangePage prevPage|", Command(PostBack(page, "grid$Pages$", "pp")));
+
+			Assert.Equal("SortPage 3|", Command(PostBack(page, "grid$ctl02$ctl03", "")));
+			Assert.Equal("ItemPage 04|", Command(PostBack(page, "rowIDgrid_ctl04", "")));
+			Assert.Equal("ContextClick cm1_i2|", Command(PostBack(page, "grid$cm1", "cm1_i2")));
+
+			Assert.Equal("|12 ", Command(PostBack(page, "", "", "grid$ctl03$ctl00$hiddenRowValue", "0", "grid$ctl04$ctl00$hiddenRowValue", "1")));
+			Assert.Equal("|11 12 ", Command(PostBack(page, "", "", "grid:_ctl3:_ctl0:hiddenRowValue", "1", "grid:_ctl4:_ctl0:hiddenRowValue", "1")));
 		}
 	}
 }
