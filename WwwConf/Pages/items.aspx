@@ -8,11 +8,11 @@
 
 	void Page_Init(object sender, EventArgs e)
 	{
-		grid.setViewMode(true, true, true, true);
-		grid.setContextMenuData("", "~/Pages/itemsmenu.xml", "~/RadControls/", "~/Images/");
-		grid.setPageString("Page");
-		grid.setLeftClickEvent(true);
-		grid.setClearSelections(true);
+		control.setViewMode(true, true, true, true);
+		control.setContextMenuData("", "~/Pages/itemsmenu.xml", "~/RadControls/", "~/Images/");
+		control.setPageString("Page");
+		control.setLeftClickEvent(true);
+		control.setClearSelections(true);
 	}
 
 	void Page_Load(object sender, EventArgs e)
@@ -22,9 +22,9 @@
 			return;
 		}
 		// The paging links are written again on each postback
-		grid.pageNumber = (int)ViewState["pageNumber"];
-		grid.numPages = (Items + PageSize - 1) / PageSize;
-		foreach(object key in grid.getSelectedItemKeys()) Selected += key + " ";
+		control.pageNumber = (int)ViewState["pageNumber"];
+		control.numPages = (Items + PageSize - 1) / PageSize;
+		foreach(object key in control.getSelectedItemKeys()) Selected += key + " ";
 	}
 
 	void Bind(int pageNumber)
@@ -36,20 +36,20 @@
 		for(int i = (pageNumber - 1) * PageSize + 1; i <= Math.Min(pageNumber * PageSize, Items); i++)
 			items.Rows.Add(i, "Message " + i, i * 1000);
 		ViewState["pageNumber"] = pageNumber;
-		grid.pageNumber = pageNumber;
-		grid.numPages = (Items + PageSize - 1) / PageSize;
-		grid.DataSource = items;
-		grid.DataKeyField = "Id";
+		control.pageNumber = pageNumber;
+		control.numPages = (Items + PageSize - 1) / PageSize;
+		control.DataSource = items;
+		control.DataKeyField = "Id";
 		// The first item of each page is flagged; a row style is queued until the rows are bound, and
 		// the rows recreated from view state on a postback are not counted again
-		grid.numTableItems = 0;
-		grid.setRowStyle(0, "optiontable_cell_item_flagged", "", "");
-		grid.DataBind();
+		control.numTableItems = 0;
+		control.setRowStyle(0, "optiontable_cell_item_flagged", "", "");
+		control.DataBind();
 	}
 
-	void grid_ChangePage(object sender, EventArgs e)
+	void control_ChangePage(object sender, EventArgs e)
 	{
-		string command = grid.getPageCommand();
+		string command = control.getPageCommand();
 		int pageNumber = (int)ViewState["pageNumber"], last = (Items + PageSize - 1) / PageSize;
 		if(command == "firstPage") pageNumber = 1;
 		else if(command == "prevPage") pageNumber = Math.Max(1, pageNumber - 1);
@@ -60,19 +60,19 @@
 		Bind(pageNumber);
 	}
 
-	void grid_SortPage(object sender, EventArgs e)
+	void control_SortPage(object sender, EventArgs e)
 	{
-		Command = "SortPage " + grid.getSortCommand();
+		Command = "SortPage " + control.getSortCommand();
 	}
 
-	void grid_ItemPage(object sender, EventArgs e)
+	void control_ItemPage(object sender, EventArgs e)
 	{
-		Command = "ItemPage " + grid.getItemCommand();
+		Command = "ItemPage " + control.getItemCommand();
 	}
 
-	void grid_ContextClick(object sender, EventArgs e)
+	void control_ContextClick(object sender, EventArgs e)
 	{
-		Command = "ContextClick " + grid.getContextCommand();
+		Command = "ContextClick " + control.getContextCommand();
 	}
 </script>
 <html>
@@ -92,7 +92,7 @@
 <p id="selected"><%= Server.HtmlEncode(Selected) %></p>
 <%-- Under Mono the DataGrid makes its (hidden) pager rows only with AllowPaging, and with them its
      rows are named from ctl03 on, as ItemListView reads them back --%>
-<fe:ItemListView id="grid" runat="server" AllowSorting="true" AllowPaging="true" PagerStyle-Visible="false" OnChangePage="grid_ChangePage" OnSortPage="grid_SortPage" OnItemPage="grid_ItemPage" OnContextClick="grid_ContextClick">
+<fe:ItemListView id="control" runat="server" AllowSorting="true" AllowPaging="true" PagerStyle-Visible="false" OnChangePage="control_ChangePage" OnSortPage="control_SortPage" OnItemPage="control_ItemPage" OnContextClick="control_ContextClick">
 	<ItemStyle CssClass="optiontable_cell_item" />
 	<AlternatingItemStyle CssClass="optiontable_cell_item_alt" />
 </fe:ItemListView>

@@ -1,2 +1,2 @@
 <%@ Control Language="C#" %>
-<input type="checkbox" id="chkAll" />
+<input type="checkbox" id="<%= ClientID %>_chkAll" />

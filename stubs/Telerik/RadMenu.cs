@@ -56,7 +56,7 @@ namespace Telerik.WebControls
 		{
 			if(!String.IsNullOrEmpty(CssFile))
 				writer.Write("<link rel=\"stylesheet\" href=\"" + ResolveUrl(CssFile) + "\" />");
-			writer.Write("<div id=\"" + ID + "\" style=\"display:none;position:absolute\"><table>");
+			writer.Write("<div id=\"" + ID + "\" style=\"display:none;position:absolute;background:white;border:1px solid black\"><table>");
 			for(int i = 0; i < texts.Length; i++) {
 				writer.Write("<tr><td><table rmPbAction=\"" + HttpUtility.HtmlAttributeEncode(actions[i]) +
 					"\" onclick=\"eval(this.getAttribute('rmPbAction'))\"><tr><td>" + HttpUtility.HtmlEncode(texts[i]) + "</td></tr></table></td></tr>");

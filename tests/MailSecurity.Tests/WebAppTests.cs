@@ -179,7 +179,7 @@ namespace MailSecurity.Tests
 
 		static string Navigator(string page)
 		{
-			return Regex.Replace(Regex.Match(page, "pagenavigator\">(.*?)</td>").Groups[1].Value, "<A (id=grid_(\\w+) )?(disabled|href=\"javascript:__doPostBack\\('grid\\$Pages\\$','(\\w+)'\\)\")>[^<]*</A>",
+			return Regex.Replace(Regex.Match(page, "pagenavigator\">(.*?)</td>").Groups[1].Value, "<A (id=control_(\\w+) )?(disabled|href=\"javascript:__doPostBack\\('control\\$Pages\\$','(\\w+)'\\)\")>[^<]*</A>",
 				m => m.Groups[3].Value == "disabled" ? "(" + m.Groups[2].Value + ")" : m.Groups[4].Value).Replace("&nbsp;", " ").Trim();
 		}
 
@@ -187,28 +187,28 @@ namespace MailSecurity.Tests
 		public void ItemListViewPagesSortsRaisesItsCommandsAndReadsTheTickedRows()
 		{
 			string page = Get("mailsecurity/items.aspx", 200);
-			Assert.Matches("<tr id=\"grid_ctl03\"[^>]*>\\s*<td class=\"optiontable_cell_item\"><input name=\"grid\\$ctl03\\$ctl00\\$hiddenRowValue\"", page);
-			Assert.Contains("<input type=\"checkbox\" id=\"chkAll\" />", page);
-			Assert.Contains("grid_itemStyleArray[0] = \"optiontable_cell_item_flagged\";grid_itemOverStyleArray[0] = \"optiontable_cell_item_hover\";", page);
-			Assert.Contains("<INPUT id=grid_rowChoice type=hidden value=-1 name=grid:rowChoice>", page);
-			Assert.Contains("__doPostBack(&#39;grid$cm0&#39;,&#39;cm0_i2&#39;)", page);
+			Assert.Matches("<tr id=\"control_ctl03\"[^>]*>\\s*<td class=\"optiontable_cell_item\"><input name=\"control\\$ctl03\\$ctl00\\$hiddenRowValue\"", page);
+			Assert.Contains("<input type=\"checkbox\" id=\"control_ctl02_ctl01_chkAll\" />", page);
+			Assert.Contains("control_itemStyleArray[0] = \"optiontable_cell_item_flagged\";control_itemOverStyleArray[0] = \"optiontable_cell_item_hover\";", page);
+			Assert.Contains("<INPUT id=control_rowChoice type=hidden value=-1 name=control:rowChoice>", page);
+			Assert.Contains("__doPostBack(&#39;control$cm0&#39;,&#39;cm0_i2&#39;)", page);
 			Assert.Equal("Page (prevPageLink) (firstPage) jp2 jp3  ... lp np", Navigator(page));
 
-			page = PostBack(page, "grid$Pages$", "jp5");
+			page = PostBack(page, "control$Pages$", "jp5");
 			Assert.Equal("ChangePage jumpTo-5|", Command(page));
 			Assert.Equal("Page pp fp  ... jp3 jp4 () lp np", Navigator(page));
-			page = PostBack(page, "grid$Pages$", "lp");
+			page = PostBack(page, "control$Pages$", "lp");
 			Assert.Equal("Page pp fp  ... jp4 jp5 (LastPage) (nextPageLink)", Navigator(page));
 			Assert.Contains("<td>Message 12</td>", page);
 			Assert.Contains("<div id=\"cm0\"", page);
-			Assert.Equal("ChangePage prevPage|", Command(PostBack(page, "grid$Pages$", "pp")));
+			Assert.Equal("ChangePage prevPage|", Command(PostBack(page, "control$Pages$", "pp")));
 
-			Assert.Equal("SortPage 3|", Command(PostBack(page, "grid$ctl02$ctl03", "")));
-			Assert.Equal("ItemPage 04|", Command(PostBack(page, "rowIDgrid_ctl04", "")));
-			Assert.Equal("ContextClick cm1_i2|", Command(PostBack(page, "grid$cm1", "cm1_i2")));
+			Assert.Equal("SortPage 3|", Command(PostBack(page, "control$ctl02$ctl03", "")));
+			Assert.Equal("ItemPage 04|", Command(PostBack(page, "rowIDcontrol_ctl04", "")));
+			Assert.Equal("ContextClick cm1_i2|", Command(PostBack(page, "control$cm1", "cm1_i2")));
 
-			Assert.Equal("|12 ", Command(PostBack(page, "", "", "grid$ctl03$ctl00$hiddenRowValue", "0", "grid$ctl04$ctl00$hiddenRowValue", "1")));
-			Assert.Equal("|11 12 ", Command(PostBack(page, "", "", "grid:_ctl3:_ctl0:hiddenRowValue", "1", "grid:_ctl4:_ctl0:hiddenRowValue", "1")));
+			Assert.Equal("|12 ", Command(PostBack(page, "", "", "control$ctl03$ctl00$hiddenRowValue", "0", "control$ctl04$ctl00$hiddenRowValue", "1")));
+			Assert.Equal("|11 12 ", Command(PostBack(page, "", "", "control:_ctl3:_ctl0:hiddenRowValue", "1", "control:_ctl4:_ctl0:hiddenRowValue", "1")));
 		}
 	}
 }
