@@ -1109,7 +1109,7 @@ namespace LANDETRO.Common.Web.FEViews
                     "menuspanConts[k].setAttribute(\"rmPbAction\",\"__doPostBack(\'"+this.ID+"$cm" + e.Item.ItemIndex + "','cm" + e.Item.ItemIndex + "_i\"+(k-1)+\"');\");\r" +
                     "}\r" +	//overriding the return assignment for the context menu (setting a new cm.i number)
                     "var cm" + e.Item.ItemIndex + " = new RadMenu('cm0',true,false,false);" +
-                    "cm" + e.Item.ItemIndex + ".ContextHtmlElementID = '"+this.ID+"__ctl" + (e.Item.ItemIndex + 3) + "';" + "cm" + e.Item.ItemIndex + ".ShadowColor = 'Black';" +
+                    "cm" + e.Item.ItemIndex + ".ContextHtmlElementID = '" + e.Item.ClientID + "';" + "cm" + e.Item.ItemIndex + ".ShadowColor = 'Black';" +
                     "\r</SCRIPT>";
                 // Builds the list ",cm1,cm2,...". generateScript drops the leading comma and puts
                 // cm0 first.

@@ -3,6 +3,8 @@
 // items at any depth) as one table per item inside a table in an element with the menu's id,
 // hidden until a right click on the element that ContextHtmlElementID names. Clicking an item runs
 // the script of its rmPbAction attribute: a postback of the menu with the argument <ID>_i<index>.
+// A client menu made on the same markup keeps the rmPbAction values the items held when it was
+// made, and its Click runs those.
 using System;
 using System.Web;
 using System.Web.UI;
@@ -15,7 +17,9 @@ namespace Telerik.WebControls
 	{
 		const string ClientScript =
 			"function RadMenu(id, isContext) {\r" +
-			"  var menu = this; this.ID = id; this.IsContext = isContext;\r" +
+			"  var menu = this; this.ID = id; this.IsContext = isContext; this.Actions = [];\r" +
+			"  var items = document.getElementById(id).getElementsByTagName('table');\r" +
+			"  for (var k = 1; k < items.length; k++) this.Actions.push(items[k].getAttribute('rmPbAction'));\r" +
 			"  document.addEventListener('contextmenu', function(e) {\r" +
 			"    var target = document.getElementById(menu.ContextHtmlElementID);\r" +
 			"    if (!menu.IsContext || target == null || !target.contains(e.target)) return;\r" +
@@ -25,7 +29,10 @@ namespace Telerik.WebControls
 			"  });\r" +
 			"  document.addEventListener('click', function() { document.getElementById(menu.ID).style.display = 'none'; });\r" +
 			"}\r" +
-			"RadMenu.prototype.Click = function(item, e) { eval(item.getAttribute('rmPbAction')); };\r";
+			"RadMenu.prototype.Click = function(item, e) {\r" +
+			"  var items = document.getElementById(this.ID).getElementsByTagName('table');\r" +
+			"  for (var k = 1; k < items.length; k++) if (items[k] == item) eval(this.Actions[k - 1]);\r" +
+			"};\r";
 
 		string[] texts = new string[0], actions = new string[0];
 
@@ -59,7 +66,7 @@ namespace Telerik.WebControls
 			writer.Write("<div id=\"" + ID + "\" style=\"display:none;position:absolute;background:white;border:1px solid black\"><table>");
 			for(int i = 0; i < texts.Length; i++) {
 				writer.Write("<tr><td><table rmPbAction=\"" + HttpUtility.HtmlAttributeEncode(actions[i]) +
-					"\" onclick=\"eval(this.getAttribute('rmPbAction'))\"><tr><td>" + HttpUtility.HtmlEncode(texts[i]) + "</td></tr></table></td></tr>");
+					"\" onclick=\"" + ID + ".Click(this, event)\"><tr><td>" + HttpUtility.HtmlEncode(texts[i]) + "</td></tr></table></td></tr>");
 			}
 			writer.Write("</table></div><script>var " + ID + " = new RadMenu('" + ID + "', " + (IsContext ? "true" : "false") + "); " +
 				ID + ".ContextHtmlElementID = '" + ContextHtmlElementID + "';</script>");
