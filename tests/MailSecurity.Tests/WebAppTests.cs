@@ -192,6 +192,7 @@ namespace MailSecurity.Tests
 			Assert.Contains("control_itemStyleArray[0] = \"optiontable_cell_item_flagged\";control_itemOverStyleArray[0] = \"optiontable_cell_item_hover\";", page);
 			Assert.Contains("<INPUT id=control_rowChoice type=hidden value=-1 name=control:rowChoice>", page);
 			Assert.Contains("__doPostBack(&#39;control$cm0&#39;,&#39;cm0_i2&#39;)", page);
+			Assert.Contains("cm1.ContextHtmlElementID = 'control_ctl04';", page);
 			Assert.Equal("Page (prevPageLink) (firstPage) jp2 jp3  ... lp np", Navigator(page));
 
 			page = PostBack(page, "control$Pages$", "jp5");
