@@ -41,7 +41,7 @@ http {
 	}
 }
 CONF
-	(cd "$app" && MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/WwwConf:"$app" /socket=tcp:127.0.0.1:$fcgi > "$run/fastcgi.log" 2>&1 & echo $! > "$run/fastcgi.pid")
+	(cd "$app" || exit 1; MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/WwwConf:"$app" /socket=tcp:127.0.0.1:$fcgi > "$run/fastcgi.log" 2>&1 & echo $! > "$run/fastcgi.pid")
 	nginx -p "$run" -c "$run/nginx.conf" -e "$run/error.log" || { stop; exit 1; }
 	echo "Serving $app at http://127.0.0.1:$port/WwwConf/ (log: $run)"
 	;;

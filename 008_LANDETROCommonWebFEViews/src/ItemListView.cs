@@ -1449,8 +1449,6 @@ namespace LANDETRO.Common.Web.FEViews
                 if ((this.Page.IsPostBack == true) && (this.dataBound == false))
                 {                    
                     this.numTableItems ++;
-                    
-                    e.Item.Attributes.Add("ID", e.Item.ClientID);
 
                     if (e.Item.ItemIndex.ToString().Equals("0"))
                     {
@@ -1464,7 +1462,6 @@ namespace LANDETRO.Common.Web.FEViews
                             rd.CssFile = Page.ResolveUrl((String)getViewState("styleFile"));
                             rd.ContentFile = Page.ResolveUrl((String)getViewState("xmlMenuFile"));
                             rd.ID = "cm" + e.Item.ItemIndex;
-                            rd.ContextHtmlElementID = e.Item.ClientID;
                             rd.RadControlsDir = (String)getViewState("radMenuFolderPath");
                             rd.ImagesBaseDir = (String)getViewState("imgPath");
                             rd.EnableViewState = this.EnableViewState;
@@ -1472,22 +1469,6 @@ namespace LANDETRO.Common.Web.FEViews
                             rdm.Add(rd);
                             PlaceHolder1.Controls.Add((RadMenu)this.rdm[rdm.Count - 1]);
                         }
-                    }
-                    else if ((!e.Item.ItemIndex.ToString().Equals("-1")) && ((bool)getViewState("contextMenu") == true))
-                    {
-                        e.Item.Attributes.Add("ID", e.Item.ClientID);
-
-                        menString = menString + "<SCRIPT language=javascript>" +
-                            "\rvar menuspan = document.getElementById(\"cm0\");\r" +
-                            "var menuspanConts = menuspan.getElementsByTagName(\"table\");\r" +
-                            "for (var k = 1; k < menuspanConts.length; k++)\r" +
-                            "{\r" +
-                            "menuspanConts[k].setAttribute(\"rmPbAction\",\"__doPostBack(\'"+this.ID+"$cm" + e.Item.ItemIndex + "','cm" + e.Item.ItemIndex + "_i\"+(k-1)+\"');\");\r" +
-                            "}\r" +	//overriding the return assignment for the context menu (setting a new cm.i number)
-                            "var cm" + e.Item.ItemIndex + " = new RadMenu('cm0',true,false,false);" +
-                            "cm" + e.Item.ItemIndex + ".ContextHtmlElementID = '"+this.ID+"__ctl" + (e.Item.ItemIndex + 3) + "';" + "cm" + e.Item.ItemIndex + ".ShadowColor = 'Black';" +
-                            "\r</SCRIPT>";
-                        arrayString = arrayString + ",cm" + e.Item.ItemIndex;
                     }
 				}
             }
@@ -1535,6 +1516,32 @@ namespace LANDETRO.Common.Web.FEViews
 			// client-side behaviour would be lost.
 			if ((this.Page.IsPostBack == true) && (this.dataBound == false))
 			{
+				// The rows rebuilt out of view state are in the grid only after ItemCreated, so
+				// their ids and their menus' element ids are taken here, as ItemDataBound does.
+				foreach (DataGridItem item in this.Items)
+				{
+					item.Attributes.Add("ID", item.ClientID);
+
+					if ((item.ItemIndex == 0) && ((bool)getViewState("contextMenu") == true))
+					{
+						((RadMenu)this.rdm[rdm.Count - 1]).ContextHtmlElementID = item.ClientID;
+					}
+					else if ((bool)getViewState("contextMenu") == true)
+					{
+						menString = menString + "<SCRIPT language=javascript>" +
+							"\rvar menuspan = document.getElementById(\"cm0\");\r" +
+							"var menuspanConts = menuspan.getElementsByTagName(\"table\");\r" +
+							"for (var k = 1; k < menuspanConts.length; k++)\r" +
+							"{\r" +
+							"menuspanConts[k].setAttribute(\"rmPbAction\",\"__doPostBack(\'"+this.ID+"$cm" + item.ItemIndex + "','cm" + item.ItemIndex + "_i\"+(k-1)+\"');\");\r" +
+							"}\r" +	//overriding the return assignment for the context menu (setting a new cm.i number)
+							"var cm" + item.ItemIndex + " = new RadMenu('cm0',true,false,false);" +
+							"cm" + item.ItemIndex + ".ContextHtmlElementID = '" + item.ClientID + "';" + "cm" + item.ItemIndex + ".ShadowColor = 'Black';" +
+							"\r</SCRIPT>";
+						arrayString = arrayString + ",cm" + item.ItemIndex;
+					}
+				}
+
 				initRowStylesArray();
 			
 				generateScript();

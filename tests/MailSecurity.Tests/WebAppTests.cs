@@ -204,8 +204,13 @@ namespace MailSecurity.Tests
 			Assert.Contains("<div id=\"cm0\"", page);
 			Assert.Equal("ChangePage prevPage|", Command(PostBack(page, "control$Pages$", "pp")));
 
-			Assert.Equal("SortPage 3|", Command(PostBack(page, "control$ctl02$ctl03", "")));
-			Assert.Equal("ItemPage 04|", Command(PostBack(page, "rowIDcontrol_ctl04", "")));
+			// A sort does not rebind: the rows rebuilt from view state keep their ids and menus
+			string sorted = PostBack(page, "control$ctl02$ctl03", "");
+			Assert.Equal("SortPage 3|", Command(sorted));
+			Assert.Matches("<tr id=\"control_ctl03\"[^>]*>[\\s\\S]*<tr id=\"control_ctl04\"", sorted);
+			Assert.Contains("cm0.ContextHtmlElementID = 'control_ctl03';", sorted);
+			Assert.Contains("cm1.ContextHtmlElementID = 'control_ctl04';", sorted);
+			Assert.Equal("ItemPage 04|", Command(PostBack(sorted, "rowIDcontrol_ctl04", "")));
 			Assert.Equal("ContextClick cm1_i2|", Command(PostBack(page, "control$cm1", "cm1_i2")));
 
 			Assert.Equal("|12 ", Command(PostBack(page, "", "", "control$ctl03$ctl00$hiddenRowValue", "0", "control$ctl04$ctl00$hiddenRowValue", "1")));
