@@ -311,7 +311,7 @@ namespace MSecUIMode
 								SwitchProgress.PerformStep();
 
 								LBL_Progress.Text = "Deleting virtual directory...";
-								if (!IIS.DeleteVirtualDirectory(RegValues.WebSiteNumber, RegValues.VirtualDirectory, out exception_thrown))
+								if (!IIS.DeleteVirtualDirectory(OldRegValues.WebSiteNumber, OldRegValues.VirtualDirectory, out exception_thrown))
 								{
 									Trace.WriteLine("error:" + exception_thrown.Message, TRACECATEGORY);
 								}

@@ -27,9 +27,11 @@ cp "$here/Attendant.exe.config" "$root/MailSecurity/MiddleLayer/SelraNix.ML.SVC.
 cp "$here/services.xml" "$root/services.xml"
 # The directory: IIS metabase, domain, this machine's accounts
 sed -e "s|@ROOT@|$root|g" -e "s|@MACHINE@|$(hostname)|g" "$here/directory.xml" > "$root/directory.xml"
+# The product folder ends in a backslash, as a Windows installer writes it and as its COM servers
+# are registered
 csharp -e '
 var ms = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\LANDETRO\MailSecurity");
-foreach (var name in new[] { "path", "Path" }) ms.SetValue(name, "'"$root"'/MailSecurity/");
+foreach (var name in new[] { "path", "Path" }) ms.SetValue(name, @"'"$root"'/MailSecurity\");
 ms.SetValue("WebSiteNum", 1); ms.SetValue("VirtualDir", "MailSecurity"); ms.SetValue("RssVirtualDir", "MailSecurityRss");
 ms.SetValue("WebAddress", "http://mail.localhost:8080/MailSecurity"); ms.SetValue("RssWebAddress", "http://mail.localhost:8080/MailSecurityRss");
 var sn = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\SelraNix");

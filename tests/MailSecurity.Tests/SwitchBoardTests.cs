@@ -192,7 +192,7 @@ namespace MailSecurity.Tests
 		}
 
 		[Fact]
-		public void SwitchingToIISWritesTheInstallation()
+		public void SwitchingToIISAndBackWritesTheInstallation()
 		{
 			UiMode ui;
 			H h = Start(out ui);
@@ -212,7 +212,21 @@ namespace MailSecurity.Tests
 			Assert.Equal("allow users=CORP\\bjones; deny users=?; ", Users(root + "WwwConf/web.config", "//configuration/location/system.web/authorization"));
 			Assert.Equal("0", cs.Read("Rule://general/<General>").GetValue("UIMODE"));
 			Assert.DoesNotContain("Stopped", File.ReadAllText(root + "services.xml"));
+			Close(h, ui);
 
+			// back to local mode with another site chosen: the installed site loses both its virtual
+			// directories and the chosen one gets the RSS feeds'
+			h = Start(out ui);
+			H.On(ui, () =>
+			{
+				H.Find<RadioButton>(ui, "RB_Local").Checked = true;
+				H.Find<ComboBox>(ui, "CMB_Sites").SelectedIndex = 2;
+			});
+			Apply(h, ui);
+			dir.Load(root + "directory.xml");
+			Assert.Equal(0, dir.SelectNodes("//Entry[@Name='1']/Entry[@Name='Root']/Entry[starts-with(@Name, 'MailSecurity')]").Count);
+			Assert.Equal(1, dir.SelectNodes("//Entry[@Name='2']/Entry[@Name='Root']/Entry[@Name='MailSecurityRss']").Count);
+			Assert.Contains("<add key=\"uiMode\" value=\"local\" />", File.ReadAllText(root + "WwwConf/web.config"));
 			Close(h, ui);
 		}
 

@@ -26,15 +26,15 @@ namespace MailSecurity.Tests
 
 		/// <summary>
 		/// A product folder in a suite folder, named by two registry keys, and a troublecfg.xml
-		/// with the given classes.
+		/// with the given classes; the product's path value ends in a backslash, as install.sh writes it.
 		/// </summary>
-		string Install(string classes, string productKey = @"SOFTWARE\MailSecurityTests\Product")
+		internal string Install(string classes, string productKey = @"SOFTWARE\MailSecurityTests\Product")
 		{
 			Directory.CreateDirectory(dir + "suite/product/Logs");
 			File.WriteAllText(dir + "suite/settings.xml", "<settings />");
 			File.WriteAllText(dir + "suite/product/product.config", "<configuration />");
 			File.WriteAllText(dir + "suite/product/Logs/product.log", "started");
-			Registry.LocalMachine.CreateSubKey(@"SOFTWARE\MailSecurityTests\Product").SetValue("path", dir + "suite/product");
+			Registry.LocalMachine.CreateSubKey(@"SOFTWARE\MailSecurityTests\Product").SetValue("path", dir + @"suite/product\");
 			Registry.LocalMachine.CreateSubKey(@"SOFTWARE\MailSecurityTests\Product\Config").SetValue("TraceLevel", 3);
 			Registry.LocalMachine.CreateSubKey(@"SOFTWARE\MailSecurityTests\Suite").SetValue("path", dir + "suite/");
 			File.WriteAllText(dir + "troublecfg.xml", "<Classes><usekey>" + productKey + @"</usekey><suitekey>SOFTWARE\MailSecurityTests\Suite</suitekey>" + classes + "</Classes>");
@@ -60,7 +60,7 @@ namespace MailSecurity.Tests
 			return File.ReadAllText(dir + "support/troubleshooter.txt");
 		}
 
-		T RunMain<T>(Func<WinFormsHarness, T> work)
+		internal T RunMain<T>(Func<WinFormsHarness, T> work)
 		{
 			string cwd = Environment.CurrentDirectory;
 			Environment.CurrentDirectory = dir;
@@ -188,7 +188,7 @@ namespace MailSecurity.Tests
 		/// <summary>
 		/// The report sections that SystemInformation's collectors write for each Class.
 		/// </summary>
-		internal string Collect(XmlDocument cfg)
+		internal string Collect(XmlDocument cfg, SystemInformation page = null)
 		{
 			GlobalData data = new GlobalData();
 			data.MyManager = new ResourceManager("Troubleshooter.resources", typeof(program).Assembly);
@@ -196,7 +196,7 @@ namespace MailSecurity.Tests
 			data.ProductPath = dir + "suite/product/";
 			data.SuitePath = dir + "suite/";
 			Directory.CreateDirectory(data.SupportFolderPath);
-			SystemInformation si = new SystemInformation(ref data);
+			SystemInformation si = page ?? new SystemInformation(ref data);
 			MemoryStream ms = new MemoryStream();
 			StreamWriter sw = new StreamWriter(ms);
 			foreach(XmlNode c in cfg.SelectNodes("//Class"))
@@ -291,12 +291,23 @@ namespace MailSecurity.Tests
 		[Fact]
 		public void ComObjectsSection()
 		{
+			// a class registered in the product folder as install.sh registers it, found by the product
+			// path that Main forms from the registry
 			string clsid = "{" + Guid.NewGuid() + "}";
-			Registry.ClassesRoot.CreateSubKey(@"CLSID\" + clsid + @"\InprocServer32").SetValue("", ts.dir + "suite/product/dlelib.dll");
+			Registry.ClassesRoot.CreateSubKey(@"CLSID\" + clsid + @"\InprocServer32").SetValue("", ts.dir + @"suite/product\dlelib.dll");
 			Registry.ClassesRoot.CreateSubKey(@"CLSID\{00000000-0000-0000-0000-0000000000AA}\InprocServer32").SetValue("", "/elsewhere/other.dll");
-			string r = ts.Collect("<Class><Heading>COI</Heading>" + Item("SELECT ComponentId, InprocServer32 FROM Win32_ClassicCOMClassSetting WHERE InprocServer32 LIKE '[$prodRoot$]%'",
-				"ComponentId", "InprocServer32") + "</Class>");
-			Assert.Contains(string.Format("{0,-40}{1,-64}\r\n\r\n{2,-40}{3,-64}\r\n", "ComponentId", "InprocServer32", clsid, ts.dir + "suite/product/dlelib"), r);
+			XmlDocument cfg = new XmlDocument();
+			cfg.Load(ts.Install("<Class><Heading>COI</Heading>" + Item("SELECT ComponentId, InprocServer32 FROM Win32_ClassicCOMClassSetting WHERE InprocServer32 LIKE '[$prodRoot$]%'",
+				"ComponentId", "InprocServer32") + "</Class>"));
+			SystemInformation page = ts.RunMain(h =>
+			{
+				WizardSheet sheet = h.WaitFor<WizardSheet>();
+				SystemInformation p = null;
+				WinFormsHarness.On(sheet, () => { foreach(object o in sheet.Pages) p = o as SystemInformation ?? p; sheet.Close(); });
+				return p;
+			});
+			string r = ts.Collect(cfg, page);
+			Assert.Contains(string.Format("{0,-40}{1,-64}\r\n\r\n{2,-40}{3,-64}\r\n", "ComponentId", "InprocServer32", clsid, ts.dir + @"suite/product\dlelib"), r);
 			Assert.DoesNotContain("other", r);
 		}
 	}
