@@ -130,10 +130,13 @@ namespace MailSecurity.Tests
 		}
 
 		/// <summary>
-		/// Clicks Apply and waits for the Result dialog to finish and be closed.
+		/// Clicks Apply and waits for the Result dialog to finish, and for the warning it shows
+		/// when it applies local mode, and closes it.
 		/// </summary>
 		static void Apply(H h, UiMode ui)
 		{
+			bool local = false;
+			H.On(ui, () => local = H.Find<RadioButton>(ui, "RB_Local").Checked);
 			H.Press(H.Find<Button>(ui, "BTN_Apply"));
 			Result result = h.WaitFor<Result>();
 			Label progress = H.Find<Label>(result, "LBL_Progress");
@@ -145,7 +148,10 @@ namespace MailSecurity.Tests
 				H.On(result, () => text = progress.Text);
 			}
 			Assert.Equal("New settings applied successfully.", text);
-			H.Press(H.Find<Button>(result, "BTN_Close"));
+			if(local) Assert.StartsWith("Please make sure that http://127.0.0.1 is present", h.WaitForMessage());
+			Button close = H.Find<Button>(result, "BTN_Close");
+			while(!close.Enabled) Thread.Sleep(100);
+			H.Press(close);
 			while(result.Visible) Thread.Sleep(100);
 			Settle(ui);
 		}
