@@ -150,8 +150,10 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters
             filterDef = null;
 
             DataRow QuarFilterDefRow = null;
-            // The gateway's result code is not checked; the row is used directly below.
-            m_QuarFilterDefTDG.LoadFilterDef(filterId, out QuarFilterDefRow);
+            // A missing id or a failed read returns the gateway's result with no definition.
+            QSSRESULT lResult = m_QuarFilterDefTDG.LoadFilterDef(filterId, out QuarFilterDefRow);
+            if (lResult != QSSRESULT.S_OK)
+                return lResult;
 
             #region Filter Output Processing
             object oCheckValue = null;
@@ -361,8 +363,10 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters
             filterDefList = null;
 
             DataRowCollection filterDefListRows = null;
-            // The gateway's result code is ignored; the row collection is expected to be set.
-            m_QuarFilterDefTDG.GetFilterDefListByMask(mask, out filterDefListRows);
+            // A failed read returns the gateway's result with no list.
+            QSSRESULT lResult = m_QuarFilterDefTDG.GetFilterDefListByMask(mask, out filterDefListRows);
+            if (lResult != QSSRESULT.S_OK)
+                return lResult;
 
             // Sized to the row count; an empty result yields an empty table rather than null.
             filterDefList = new Hashtable(filterDefListRows.Count);
@@ -508,7 +512,9 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters
 			filterIdList = null;
 
 			DataRowCollection filterDefListRows = null;
-			m_QuarFilterDefTDG.GetFilterIdListByMask(mask, out filterDefListRows);
+			QSSRESULT lResult = m_QuarFilterDefTDG.GetFilterIdListByMask(mask, out filterDefListRows);
+			if (lResult != QSSRESULT.S_OK)
+				return lResult;
 
 			// Keeps the gateway's row order; an empty result gives an empty list.
 			filterIdList = new ArrayList(filterDefListRows.Count);

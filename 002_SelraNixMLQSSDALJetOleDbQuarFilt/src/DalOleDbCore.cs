@@ -205,14 +205,10 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters
 
 			// Obtain write access to the database connection
 			m_mcx.logDebugInfo("Dal::uninitQssDal,Waiting...");
-			//
-			//	N.B.	DEADLOCK POSSIBILITY
-			//			THIS IS TWO LOCKING SEMANTICS USED FOR THE SAME RESOURCE
-			//			BUT SEQUENTIALLY, NOT ALTERNATIVELY.
-			//
-			m_connection_rwl.AcquireReaderLock(-1);
+			// The writer lock waits for the readers still using the connection and keeps new ones
+			// out while it is closed.
+			m_connection_rwl.AcquireWriterLock(-1);
 			m_mcx.logDebugInfo("Dal::uninitQssDal,Waiting...ok");
-			m_connection_rwl.ReleaseReaderLock();
 
 			// A failed compaction can leave the connection null, so it is checked before closing.
 			if(m_connection != null)
@@ -224,6 +220,7 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters
 				m_connection.Dispose();
 				m_connection			= null;
 			}
+			m_connection_rwl.ReleaseWriterLock();
 
 			m_mcx.logDebugInfo("Dal::uninitQssDal...ok");
 			return QSSRESULT.QSS_OPERATION_SUCCEEDED;
@@ -698,8 +695,8 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters
 							System.Diagnostics.Trace.WriteLine("Opening fresh connection...FAILED!!!");
 							m_connection	= null;
 						}
-						// Returning here still runs the outer finally blocks. The connection is
-						// reopened again in STEP 5.2 and the writer lock is released.
+						// Returning here still runs the outer finally blocks. STEP 5.2 leaves the
+						// connection opened here in place and the writer lock is released.
 						return;
 					}
 
@@ -794,9 +791,10 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters
 						 */
 						FileInfo			finfoActive		= new FileInfo(strActiveFilename);
 
-						// Archiving takes place only after any compaction outcome except shutdown,
-						// and only when the active file is over 1,825,361,100 bytes.
-						if(finfoActive.Length > 1825361100)	// 1.7 GB
+						// Archiving takes place only after a successful compaction, which left its
+						// output at the ".new" path, and only when the active file is over
+						// 1,825,361,100 bytes.
+						if(nResultIndex == 1 && finfoActive.Length > 1825361100)	// 1.7 GB
 						{
 							/*
 							 *	STEP 5.1.1:
@@ -844,7 +842,6 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters
 							 *		Install the newly compacted filename as the working database
 							 */
 							System.Diagnostics.Trace.WriteLine("Installing new active database from " + strNewFilename + "...");
-							// Relies on the compaction having left its output at the ".new" path.
 							// File.Copy fails if the active path still exists, which the MoveTo
 							// above prevents.
 							File.Copy(strNewFilename,strActiveFilename);
@@ -856,7 +853,7 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters
 					 *	STEP 5.2: 
 					 *		Re-establish the connection which was closed (w.r.t. STEP 2)
 					 */
-					if(!boolShutdown)
+					if(!boolShutdown && (m_connection == null || m_connection.State == ConnectionState.Closed))
 					{
 						try
 						{
@@ -901,6 +898,14 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters
 			 */
 			finally
 			{
+				// After a shutdown an aborted worker may still set its slot, so they stay open then.
+				if(!boolShutdown)
+				{
+					events[1].Close();
+					events[2].Close();
+					events[3].Close();
+				}
+
 				System.Diagnostics.Trace.WriteLine("Releasing RWL...");
 				// This release always runs, including after the early return, so readers are never
 				// locked out forever.

@@ -55,11 +55,13 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters {
             //get data out of store
             lResult = m_OleDbCore.getDataSetFromCommand(oleDbCommand, out dsFilters);
             // Repeats while the store reports E_DBLOCKED, waiting for write clearance between
-            // attempts. Any other result ends the loop, and the dataset is read right after.
+            // attempts. Any other result ends the loop; a failed read counts as not present.
             while (lResult == QSSRESULT.E_DBLOCKED) {
                 m_OleDbCore.waitWriteClearance();
                 lResult = m_OleDbCore.getDataSetFromCommand(oleDbCommand, out dsFilters);
             }
+            if (lResult != QSSRESULT.QSS_OPERATION_SUCCEEDED)
+                return false;
 
             // Any row carrying the identifier counts as present.
             if (dsFilters.Tables[0].Rows.Count > 0)
@@ -72,6 +74,8 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters {
         /// <param name="drFilterDef">Filter definition row.</param>
         /// <returns>
         /// QSSRESULT.S_OK - Operation completed successfully.
+        /// QSSRESULT.E_FAIL - No filter has the identifier.
+        /// Any other - The store's result of the failed read.
         /// </returns>
         public QSSRESULT LoadFilterDef(string strFilterId, out DataRow drFilterDef) {
             QSSRESULT lResult = QSSRESULT.E_FAIL;
@@ -98,6 +102,11 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters {
                 m_OleDbCore.waitWriteClearance();
                 lResult = m_OleDbCore.getDataSetFromCommand(oleDbCommand, out dsFilter);
             }
+
+            if (lResult != QSSRESULT.QSS_OPERATION_SUCCEEDED)
+                return lResult;
+            if (dsFilter.Tables[0].Rows.Count == 0)
+                return QSSRESULT.E_FAIL;
 
             // Takes the first row returned for the identifier.
             drFilterDef = dsFilter.Tables[0].Rows[0];
@@ -174,6 +183,9 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters {
                 lResult = m_OleDbCore.getDataSetFromCommand(oleDbCommand, out dsDefs);
             }
 
+            if (lResult != QSSRESULT.QSS_OPERATION_SUCCEEDED)
+                return lResult;
+
             // The caller receives the rows of the first table in the returned dataset.
             drFilterDefs = dsDefs.Tables[0].Rows;
             return QSSRESULT.S_OK;
@@ -248,6 +260,9 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters {
                 lResult = m_OleDbCore.getDataSetFromCommand(oleDbCommand, out dsIds);
             }
 
+            if (lResult != QSSRESULT.QSS_OPERATION_SUCCEEDED)
+                return lResult;
+
             drFilterIds = dsIds.Tables[0].Rows;
             return QSSRESULT.S_OK;
         }
@@ -270,6 +285,7 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters {
         /// <param name="strFilterDefString">Filter XML definition string.</param>
         /// <returns>
         /// QSSRESULT.S_OK - Operation completed successfully.
+        /// Any other - The store's result of the failed write.
         /// </returns>
         public QSSRESULT SaveFilterDef(string strFilterId, string strFilterDisplayName,
             bool bSysFilter, bool bAutoPurgeEnabled, int nAutoPurgeInterval, bool bRssFeedEnabled,
@@ -326,6 +342,8 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters {
                 }
             }
 
+            if (lResult != QSSRESULT.QSS_OPERATION_SUCCEEDED)
+                return lResult;
             return QSSRESULT.S_OK;
         }
 

@@ -68,8 +68,7 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters {
             // oleDbConnection
             // 
             this.oleDbConnection.ConnectionString = "Jet OLEDB:Global Partial Bulk Ops=2;Jet OLEDB:Registry Path=;Jet OLEDB:Database L" +
-                "ocking Mode=1;Data Source=\"D:\\devuser_temp\\RnD-QSS\\SelraNix.ML.QSS.DalOleDbQua" +
-                "rFilters\\SelraNix.ML.QSS.DalOleDbQuarFilters\\Other Files\\quarfilter" +
+                "ocking Mode=1;Data Source=\"quarfilter" +
                 "s.mdb\";Jet OLEDB:Engine Type=5;Provider=\"Microsoft.Jet.OLEDB.4.0\";Jet OLEDB:Syst" +
                 "em database=;Jet OLEDB:SFP=False;persist security info=False;Extended Propertie" +
                 "s=;Mode=Share Deny None;Jet OLEDB:Encrypt Database=False;Jet OLEDB:Create System" +

@@ -119,6 +119,8 @@ namespace MailSecurity.Tests
 			Assert.Equal("abc", loaded.RssPrivacyGuid);
 			Assert.False(loaded.SysFilter);
 			Assert.Equal(def.FilterDefString, loaded.FilterDefString);
+			Assert.Equal(QSSRESULT.E_FAIL, dal.loadFilterDef("missing", out loaded));
+			Assert.Null(loaded);
 			ArrayList ids;
 			dal.getFilterIdListByMask(0, out ids);
 			Assert.Equal(5, ids.Count);
@@ -209,11 +211,38 @@ namespace MailSecurity.Tests
 			DateTime second = DateTime.Now;
 			Assert.Equal(QSSRESULT.QSS_OPERATION_SUCCEEDED, core.doDatabaseMaintenance(null));
 			Assert.True(DateTime.Now - second < TimeSpan.FromSeconds(1));
+			QuarFilterDefTDG tdg = new QuarFilterDefTDG(core);
+			QSSRESULT saved = QSSRESULT.S_OK;
+			Thread save = new Thread(() => saved = tdg.SaveFilterDef("new", "New", false, false, 0, false, 0, 0, false, "", "<xml></xml>"));
+			save.Start();
 			DataSet ds;
 			Assert.Equal(QSSRESULT.QSS_OPERATION_BUSY, core.getDataSetFromQuery("SELECT * FROM quarfilterprops", out ds));
+			DataRow row;
+			Assert.Equal(QSSRESULT.QSS_OPERATION_BUSY, tdg.LoadFilterDef("today", out row));
+			save.Join();
+			Assert.Equal(QSSRESULT.QSS_OPERATION_BUSY, saved);
 
 			Assert.True(tick.Join(30000));
 			Assert.True(File.Exists(props["http://qss/dal/datasource"] + ".new"));
+			Assert.Equal(QSSRESULT.QSS_OPERATION_SUCCEEDED, core.getDataSetFromQuery("SELECT * FROM quarfilterprops", out ds));
+			Assert.Equal(4, ds.Tables[0].Rows.Count);
+			core.uninitQssDal();
+		}
+
+		[Fact]
+		public void FailedCompactionOfALargeDatabaseKeepsItAndReopens()
+		{
+			Hashtable props = NewDatabase();
+			string file = (string)props["http://qss/dal/datasource"];
+			using(FileStream f = File.OpenWrite(file))
+				f.SetLength(1900000000);
+			Directory.CreateDirectory(file + ".new/busy");
+			DalOleDbCore core = new DalOleDbCore();
+			core.initQssDal(props);
+
+			core.doDatabaseMaintenance(null);
+			Assert.Equal(1900000000, new FileInfo(file).Length);
+			DataSet ds;
 			Assert.Equal(QSSRESULT.QSS_OPERATION_SUCCEEDED, core.getDataSetFromQuery("SELECT * FROM quarfilterprops", out ds));
 			Assert.Equal(4, ds.Tables[0].Rows.Count);
 			core.uninitQssDal();
