@@ -111,8 +111,10 @@ namespace LANDETRO.Common.Web.FECore
 			// throw.
 			XmlDocument doc = mxn.OwnerDocument;
 
-            //Loop through each xn in the node
-			foreach(XmlNode xn in mxn) {
+            //Loop through each xn in the node, taking the next one first because xn may be removed
+			XmlNode nextXn;
+			for(XmlNode xn = mxn.FirstChild; xn != null; xn = nextXn) {
+				nextXn = xn.NextSibling;
 				//look for attributes or null attributes
                     if (xn.Attributes != null && xn.Attributes["isDynamic"] != null && xn.Attributes["isDynamic"].Value.Equals("true"))
                     {
@@ -159,7 +161,6 @@ namespace LANDETRO.Common.Web.FECore
                                 i++;
                             }
                             Trace.WriteLine("Removing dynamic node xn", _cat);
-                            // This changes the child list that the enclosing foreach is walking.
                             mxn.RemoveChild(xn);
                         }
                     }
@@ -179,10 +180,10 @@ namespace LANDETRO.Common.Web.FECore
 		/// </summary>
 		/// <param name="doc"></param>
 		private void dynamicXMLLoader(ref XmlDocument doc) {
-			// ChildNodes[1] is taken as the root element, which assumes an XML declaration comes
-			// first. With no declaration the root would be at index 0.
-			if(doc.ChildNodes[1] != null) {
-				processNode(doc.ChildNodes[1]); 
+			// The root element, wherever a declaration or comments put it among the document's
+			// children.
+			if(doc.DocumentElement != null) {
+				processNode(doc.DocumentElement); 
 			}
 		}
 
@@ -313,8 +314,7 @@ namespace LANDETRO.Common.Web.FECore
 			else {
 				mainTreeNode = (XmlAttribute)xdConfig.SelectSingleNode(xpath);
 				// The clone lookups use the same XPath on the unexpanded tree. A page that exists
-				// only in generated nodes gives a null clone, and the OwnerElement access further
-				// down would then throw.
+				// only in generated nodes gives a null clone, and it has no counterpart there.
 				cloneMainTreeNode = (XmlAttribute)originalXdConfig.SelectSingleNode(xpath);
 				if(mainTreeNode == null) {
 					Trace.WriteLine("Try local root page", _cat);
@@ -335,7 +335,7 @@ namespace LANDETRO.Common.Web.FECore
 				}
 
 				_parsednode = mainTreeNode.OwnerElement;
-				_cloneParsednode = cloneMainTreeNode.OwnerElement;
+				_cloneParsednode = (cloneMainTreeNode != null) ? cloneMainTreeNode.OwnerElement : null;
 			}
 
 			Trace.WriteLine("Parsing completed. Parsed path: " + _parsedpath, _cat);
@@ -366,9 +366,9 @@ namespace LANDETRO.Common.Web.FECore
 		{
 			Trace.WriteLine("Appending node: " + Name + ", page:" + Page, _cat);
 
-			// The leading "//" searches the whole clone document, not only under the parsed node,
-			// and the first host it finds wins.
-			XmlNode parentNode = _cloneParsednode.SelectSingleNode("//Node[@UserNodesHost='true']");
+			// The leading "//" searches the whole unexpanded document, not only under the parsed
+			// node, and the first host it finds wins.
+			XmlNode parentNode = originalXdConfig.SelectSingleNode("//Node[@UserNodesHost='true']");
 			if(parentNode == null) {
 				Trace.WriteLine("Warning: User nodes host node was not found", _cat);
 				return null;
@@ -377,7 +377,8 @@ namespace LANDETRO.Common.Web.FECore
 			int highestID = 0;
 			XmlNode foundNode = null;
 			foreach(XmlNode node in parentNode.ChildNodes) {
-				if(node != null) {
+				// Comments and text among the user nodes have no attributes.
+				if(node != null && node.Attributes != null) {
 					XmlAttribute atrPage = node.Attributes["Page"];
 					if(atrPage != null) {
 						String nodeName = "";

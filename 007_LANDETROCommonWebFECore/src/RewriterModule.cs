@@ -91,13 +91,14 @@ namespace LANDETRO.Common.Web.FECore
 				try
 				{
 					// path is set only when the file was missing and directories were verified, so
-					// a directory listing stands in for reading the file.
+					// a directory listing stands in for reading the file. A missing file with
+					// directories not verified has nothing on disk to check.
 					if(path != "")
 					{
 						Trace.WriteLine("Requesting directory permissions: " + path, _cat);
 						Directory.GetFiles(path);
 					}
-					else
+					else if(File.Exists(originalfile))
 					{
 						Trace.WriteLine("Requesting file permissions: " + originalfile, _cat);
 						File.Open(originalfile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite ).Close();

@@ -24,6 +24,7 @@ namespace MailSecurity.Tests
       <Node Page=""general.aspx"" Name=""General"" />
     </Node>
     <Node Path=""folders/"" Page=""folders.aspx"" Name=""Folders"" UserNodesHost=""true"">
+      <!-- user folders -->
       <Node Page=""a.aspx"" Name=""Apple"" />
       <Node Page=""m.aspx"" Name=""Mango"" />
       <Node Page=""z.aspx"" Name=""Zucchini"" />

@@ -154,6 +154,37 @@ namespace MailSecurity.Tests
 			}
 		}
 
+		[Fact]
+		public void DynamicNodesAfterOthersInAFileWithoutDeclarationAreExpanded()
+		{
+			string config = App + "FEConfig.xml", text = File.ReadAllText(config);
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(text);
+			XmlNode folders = doc.SelectSingleNode("//Node[@LoadingClass='SelraNix.NodeProvider.QSSSearchFolders']");
+			folders.ParentNode.InsertAfter(doc.SelectSingleNode("//Node[@LoadingClass='SelraNix.NodeProvider.VSNodes']").CloneNode(true), folders);
+			doc.ReplaceChild(doc.CreateComment(" no declaration "), doc.FirstChild);
+			doc.Save(config);
+			try {
+				XmlDocument quarantine = Tree("mailsecurity/quarantine/quarantine.aspx");
+				Assert.Null(quarantine.SelectSingleNode("//Node[@isDynamic]"));
+				Assert.NotNull(quarantine.SelectSingleNode("Node/Node[@Page='virusscan.aspx?engine=avx']"));
+			}
+			finally {
+				File.WriteAllText(config, text);
+			}
+		}
+
+		[Fact]
+		public void NtfsPermissionsPassARewrittenPageThatHasNoFileOfItsOwn()
+		{
+			string app = CopyApp();
+			File.WriteAllText(app + "web.config", File.ReadAllText(app + "web.config").Replace("\"NTFSPermissions\" value=\"false\"", "\"NTFSPermissions\" value=\"true\""));
+			WebAppHost host = (WebAppHost)ApplicationHost.CreateApplicationHost(typeof(WebAppHost), "/WwwConf", app);
+			int status;
+			Assert.Contains("<td id=\"newPath\">/WwwConf/Pages/about.aspx</td>", host.Get("mailsecurity/about.aspx", "", null, out status));
+			Assert.Equal(200, status);
+		}
+
 		/// <summary>
 		/// Posts the example page of ItemListView back as its scripts do: its hidden fields, the
 		/// event target and argument, and the given fields
