@@ -450,7 +450,8 @@ namespace LANDETRO.Common.Web.FEViews
 		
 		private String getSubmitCode()
 		{
-			if ((bool)getViewState("leftClickEvent") == true)
+			// Unset in view state, the field's default holds.
+			if ((bool)(getViewState("leftClickEvent") ?? leftClickEvent) == true)
 				{
 					return "theform.submit();";
 				}
@@ -546,10 +547,7 @@ namespace LANDETRO.Common.Web.FEViews
 						 "function RowOn()\r" +
 						 "{\r" +
 						 "var controlName = this.id.substring(0,this.id.indexOf(\"_\"));\r" +
-						 "if (controlName == \"control\")\r" +
-						 "  itemOverStyleArray = control_itemOverStyleArray;\r" +
-						 "else\r" +
-						 "  itemOverStyleArray = control2_itemOverStyleArray;\r" +
+						 "itemOverStyleArray = window[controlName + \"_itemOverStyleArray\"];\r" +
 						 "if (conShow == 0) \r" +
 						 "{\r" +
 						 "var btn = document.getElementById(\""+this.ID+"_rowChoice\");\r" +
@@ -581,16 +579,8 @@ namespace LANDETRO.Common.Web.FEViews
 						 "function RowOff()\r" +
 						 "{\r" +
 						 "var controlName = this.id.substring(0,this.id.indexOf(\"_\"));\r" +
-						 "if (controlName == \"control\")\r" +
-						 "{\r" +
-						 "  itemStyleArray = control_itemStyleArray;\r" +
-						 "  itemSelectedStyleArray = control_itemSelectedStyleArray;\r" +
-						 "}\r" +
-						 "else\r" +
-						 "{\r" +
-						 "  itemStyleArray = control2_itemStyleArray;\r" +
-						 "  itemSelectedStyleArray = control2_itemSelectedStyleArray;\r" +
-						 "}\r" +
+						 "itemStyleArray = window[controlName + \"_itemStyleArray\"];\r" +
+						 "itemSelectedStyleArray = window[controlName + \"_itemSelectedStyleArray\"];\r" +
 						 "var tdis = this.getElementsByTagName(\"td\");\r" +
 						 "var inputs = this.getElementsByTagName(\"input\");\r" +	//Each input associated with a row has the row contants.  Selected?
 						 "for (var j = 0; j < tdis.length; j++)\r" +
@@ -721,7 +711,7 @@ namespace LANDETRO.Common.Web.FEViews
 					 "";	
 
 
-				if ((bool)getViewState("clearSelections") == false) 
+				if ((bool)(getViewState("clearSelections") ?? clearSelections) == false) 
 				{
 					//keep the styles and menu the same after a postback
 					onLoad = onLoad+"function onLoad(controlName,itemStyleArray,itemSelectedStyleArray)\r" +
@@ -790,16 +780,8 @@ namespace LANDETRO.Common.Web.FEViews
 						 "function selectAll(itemStyleArray,itemSelectedStyleArray)\r" +
 						 "{\r" +
 						 "var controlName = this.id.substring(0,this.id.indexOf(\"_\"));\r" +
-						 "if (controlName == \"control\")\r" +
-						 "{\r" +
-						 "  itemStyleArray = control_itemStyleArray;\r" +
-						 "  itemSelectedStyleArray = control_itemSelectedStyleArray;\r" +
-						 "}\r" +
-						 "else\r" +
-						 "{\r" +
-						 "  itemStyleArray = control2_itemStyleArray;\r" +
-						 "  itemSelectedStyleArray = control2_itemSelectedStyleArray;\r" +
-						 "}\r" +
+						 "itemStyleArray = window[controlName + \"_itemStyleArray\"];\r" +
+						 "itemSelectedStyleArray = window[controlName + \"_itemSelectedStyleArray\"];\r" +
 						 "if (conShow == 0) \r" +
 						 "{\r" +
 						 "var btnVal = document.getElementById(controlName+\"_selectAllValue\");\r" +
@@ -920,6 +902,7 @@ namespace LANDETRO.Common.Web.FEViews
 
 					onLoad = onLoad+"function onLoad()\r" +
 						 "{\r" +
+						 "itemStyleArray = " + this.ID + "_itemStyleArray; itemOverStyleArray = " + this.ID + "_itemOverStyleArray; itemSelectedStyleArray = " + this.ID + "_itemSelectedStyleArray;\r" +	//the style arrays the functions above use
 						 "if (document.getElementById(\""+this.ID+"\") != null)\r" +
 						 "{\r" +
 						 "var table = document.getElementById(\""+this.ID+"\");\r" +
@@ -1032,8 +1015,11 @@ namespace LANDETRO.Common.Web.FEViews
 				onLoadScript = "<script language=\"javascript\">\r";
 				// Wiring runs only after the row and style scripts. The onLoad function and the
 				// ID_itemStyleArray variables must already be defined when this block executes.
-				onLoadScript += "onLoad(\"" + this.ID + "\"," + this.ID + "_itemStyleArray," + this.ID + "_itemSelectedStyleArray);" +
-					"var selectAllItemsBox;" +
+				onLoadScript += "onLoad(\"" + this.ID + "\"," + this.ID + "_itemStyleArray," + this.ID + "_itemSelectedStyleArray);";
+				// getSelectAllBoxesName and the selectAll that takes no button are written in
+				// checkbox mode only.
+				if ((bool)getViewState("checkBoxes") == true)
+					onLoadScript += "var selectAllItemsBox;" +
 					"if (document.getElementById(getSelectAllBoxesName(\""+this.ID+"\")) != null)\r" +
 					"{" +
 					"selectAllItemsBox=document.getElementById(getSelectAllBoxesName(\""+this.ID+"\")); " +
@@ -1237,10 +1223,11 @@ namespace LANDETRO.Common.Web.FEViews
 		{
 			if (rowID > -1)
 			{
-				// Before rows exist, styles are queued and applied later by initRowStylesArray.
-				// After binding, they are applied at once and the whole script array string is
+				// Before the style arrays exist (rows not bound yet, or rebuilt from view state and
+				// not styled yet), styles are queued and applied later by initRowStylesArray.
+				// After that, they are applied at once and the whole script array string is
 				// rebuilt. rowID must be below numTableItems, or the array write throws.
-				if (numTableItems > 0)
+				if (numTableItems > 0 && itemStyleArray != null)
 				{
 					// An empty style string leaves the current class in place. A null style
 					// throws.

@@ -191,6 +191,11 @@ namespace MailSecurity.Tests
 		/// </summary>
 		static string PostBack(string page, string target, string argument, params string[] fields)
 		{
+			return PostBackTo(page, "mailsecurity/items.aspx", target, argument, fields);
+		}
+
+		static string PostBackTo(string page, string path, string target, string argument, params string[] fields)
+		{
 			string form = "__EVENTTARGET=" + HttpUtility.UrlEncode(target) + "&__EVENTARGUMENT=" + HttpUtility.UrlEncode(argument);
 			foreach(Match hidden in Regex.Matches(page, "name=\"(__[A-Z]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
 				if(hidden.Groups[1].Value.StartsWith("__VIEWSTATE") || hidden.Groups[1].Value == "__EVENTVALIDATION")
@@ -198,7 +203,7 @@ namespace MailSecurity.Tests
 			for(int i = 0; i < fields.Length; i += 2)
 				form += "&" + HttpUtility.UrlEncode(fields[i]) + "=" + fields[i + 1];
 			int status;
-			page = Host.Get("mailsecurity/items.aspx", "", form, out status);
+			page = Host.Get(path, "", form, out status);
 			Assert.Equal(200, status);
 			return page;
 		}
@@ -212,6 +217,47 @@ namespace MailSecurity.Tests
 		{
 			return Regex.Replace(Regex.Match(page, "pagenavigator\">(.*?)</td>").Groups[1].Value, "<A (id=control_(\\w+) )?(disabled|href=\"javascript:__doPostBack\\('control\\$Pages\\$','(\\w+)'\\)\")>[^<]*</A>",
 				m => m.Groups[3].Value == "disabled" ? "(" + m.Groups[2].Value + ")" : m.Groups[4].Value).Replace("&nbsp;", " ").Trim();
+		}
+
+		const string Lists = @"<%@ Page Language=""C#"" %>
+<%@ Import Namespace=""System.Data"" %>
+<%@ Register TagPrefix=""fe"" Namespace=""LANDETRO.Common.Web.FEViews"" Assembly=""LANDETRO.Common.Web.FEViews"" %>
+<script runat=""server"">
+	void Page_Init(object sender, EventArgs e)
+	{
+		list.setViewMode(false, false, false, false);
+		grid.setViewMode(false, true, true, false);
+	}
+
+	void Page_Load(object sender, EventArgs e)
+	{
+		if(IsPostBack) {
+			list.setRowStyle(1, ""flagged"", String.Empty, String.Empty);
+			return;
+		}
+		DataTable items = new DataTable();
+		items.Columns.Add(""Subject"");
+		for(int i = 1; i <= 3; i++) items.Rows.Add(""Message "" + i);
+		list.DataSource = grid.DataSource = items;
+		list.DataBind();
+		grid.DataBind();
+	}
+</script>
+<html><body><form id=""Form1"" runat=""server""><fe:ItemListView id=""list"" runat=""server"" /><fe:ItemListView id=""grid"" runat=""server"" /></form></body></html>";
+
+		[Fact]
+		public void ItemListViewsWithDefaultsAndOtherNamesWriteScriptsForTheirOwnStyles()
+		{
+			File.WriteAllText(App + "Pages/lists.aspx", Lists);
+			string page = Get("Pages/lists.aspx", 200);
+			Assert.Contains("itemStyleArray = list_itemStyleArray; itemOverStyleArray = list_itemOverStyleArray; itemSelectedStyleArray = list_itemSelectedStyleArray;", page);
+			Assert.DoesNotContain("getSelectAllBoxesName(\"list\")", page);
+			Assert.Contains("selectAllItemsBox=document.getElementById(getSelectAllBoxesName(\"grid\"))", page);
+			Assert.DoesNotMatch("control2?_", page);
+			Assert.Contains("theform.submit();", page);
+
+			page = PostBackTo(page, "Pages/lists.aspx", "", "");
+			Assert.Contains("list_itemStyleArray[1] = \"flagged\";", page);
 		}
 
 		[Fact]
