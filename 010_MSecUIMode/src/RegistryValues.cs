@@ -92,7 +92,15 @@ namespace MSecUIMode
 
 			subKey = registry.OpenSubKey(subKeyName);
 			// A missing key or value throws here, and GetRegistryEntries turns that into false.
-			return subKey.GetValue(rValue).ToString();
+			try
+			{
+				return subKey.GetValue(rValue).ToString();
+			}
+			finally
+			{
+				if(subKey != null)
+					subKey.Close();
+			}
 		}
 
 
@@ -120,8 +128,14 @@ namespace MSecUIMode
 			catch(Exception e1)
 			{
                 string message = e1.Message;
-				return;
+				// A missing key or a refused write makes WriteRegistryEntries return false.
+				throw;
 			
+			}
+			finally
+			{
+				if(subKey != null)
+					subKey.Close();
 			}
 		}
 

@@ -27,12 +27,12 @@ namespace MSecUIMode
 		private const string TRACECATEGORY = "SwitchBoard";
 
 		/// <summary>
-		/// This constructor leaves OldRegValues unset and users as the empty table from the field
-		/// initializer.
+		/// This constructor leaves users as the empty table from the field initializer.
 		/// </summary>
 		public Result(int switchto, RegistryValues _RegValues, RegistryValues _OldRegValues, TracingOptions _tracingOptions, TracingOptions _oldTracingOptions)
 		{
 			this.RegValues = _RegValues;
+			this.OldRegValues = _OldRegValues;
 			this.switchingto = switchto;
 			this.tracingOptions = _tracingOptions;
 			this.oldTracingOptions = _oldTracingOptions;
@@ -139,15 +139,15 @@ namespace MSecUIMode
 
 				if (tracingChanged != 0)
 				{
-					LBL_Progress.Text = "Writing tracing settings";
+					ShowProgress("Writing tracing settings");
 					// Saved first so the services restarted at the end start with the new tracing
 					// settings.
 					tracingOptions.Save();
-					SwitchProgress.PerformStep();
+					StepProgress();
 				}
 				else
 				{
-					SwitchProgress.PerformStep();
+					StepProgress();
 				}
 
 				switch (this.switchingto)
@@ -155,7 +155,7 @@ namespace MSecUIMode
 					case 0:
 						if (currentUiMode == 1)
 						{
-							LBL_Progress.Text = "Switching config files... ";
+							ShowProgress("Switching config files... ");
 							if (!Switch.SwitchConfigfiles(RegValues.SelraNixFolder, 0, out exception_thrown))
 							{
 								Trace.WriteLine("error:" + exception_thrown.Message, TRACECATEGORY);
@@ -167,9 +167,9 @@ namespace MSecUIMode
 							{
 								Trace.WriteLine("Switched config files", TRACECATEGORY);
 							}
-							SwitchProgress.PerformStep();
+							StepProgress();
 
-							LBL_Progress.Text = "Creating virtual directory...";
+							ShowProgress("Creating virtual directory...");
 							if (!IIS.CreateVirtualDirectory(RegValues.WebSiteNumber, RegValues.VirtualDirectory, RegValues.SelraNixFolder + "WwwConf", out exception_thrown))
 							{
 								Trace.WriteLine("error:" + exception_thrown.Message, TRACECATEGORY);
@@ -198,9 +198,9 @@ namespace MSecUIMode
 								Trace.WriteLine("Created RSS virtual directory", TRACECATEGORY);
 							}
 
-							SwitchProgress.PerformStep();
+							StepProgress();
 
-							LBL_Progress.Text = "Modifying ASettings.xml...";
+							ShowProgress("Modifying ASettings.xml...");
 							if (!Switch.ModifyASettings(RegValues.SelraNixFolder, false, out exception_thrown))
 							{
 								Trace.WriteLine("error:" + exception_thrown.Message, TRACECATEGORY);
@@ -209,13 +209,13 @@ namespace MSecUIMode
 							{
 								Trace.WriteLine("Modified ASettings", TRACECATEGORY);
 							}
-							SwitchProgress.PerformStep();
+							StepProgress();
 
-							LBL_Progress.Text = "Modifying start menu shortcut...";
+							ShowProgress("Modifying start menu shortcut...");
 						}
 						if (currentUiMode == 0)
 						{
-							LBL_Progress.Text = "Deleting old virtual directory...";
+							ShowProgress("Deleting old virtual directory...");
 							// The old directories are removed by the old site number and names, so
 							// a changed site or name does not leave a stale directory behind.
 							if (!IIS.DeleteVirtualDirectory(OldRegValues.WebSiteNumber, OldRegValues.VirtualDirectory, out exception_thrown))
@@ -234,8 +234,8 @@ namespace MSecUIMode
 							{
 								Trace.WriteLine("Deleted RSS virtual directory", TRACECATEGORY);
 							}
-							LBL_Progress.Text = "Creating new virtual directory...";
-							SwitchProgress.PerformStep();
+							ShowProgress("Creating new virtual directory...");
+							StepProgress();
 							if (!IIS.CreateVirtualDirectory(RegValues.WebSiteNumber, RegValues.VirtualDirectory, RegValues.SelraNixFolder + "WwwConf", out exception_thrown))
 							{
 								Trace.WriteLine("error:" + exception_thrown.Message, TRACECATEGORY);
@@ -252,10 +252,10 @@ namespace MSecUIMode
 							{
 								Trace.WriteLine("Created RSS virtual directory", TRACECATEGORY);
 							}
-							SwitchProgress.PerformStep();
-							SwitchProgress.PerformStep();
+							StepProgress();
+							StepProgress();
 
-							LBL_Progress.Text = "Modifying start menu shortcut...";
+							ShowProgress("Modifying start menu shortcut...");
 						}
 						// In server mode the shortcut URL is the IIS address. In local mode it is
 						// the launcher's file path.
@@ -267,9 +267,9 @@ namespace MSecUIMode
 						{
 							Trace.WriteLine("Edited start menu shortcut", TRACECATEGORY);
 						}
-						SwitchProgress.PerformStep();
+						StepProgress();
 
-						LBL_Progress.Text = "Writing user access rules...";
+						ShowProgress("Writing user access rules...");
 						if (!Switch.WriteUsers(users, "//configuration/system.web/authorization", "//configuration/location/system.web/authorization", RegValues.SelraNixFolder, out exception_thrown))
 						{
 							Trace.WriteLine("error:" + exception_thrown.Message, TRACECATEGORY);
@@ -278,9 +278,9 @@ namespace MSecUIMode
 						{
 							Trace.WriteLine("User access rules written", TRACECATEGORY);
 						}
-						SwitchProgress.PerformStep();
+						StepProgress();
 
-						LBL_Progress.Text = "Setting UI mode in database...";
+						ShowProgress("Setting UI mode in database...");
 						// SetUIMode reports failure only by throwing. An exception here goes to
 						// the outer catch and the run ends as failed.
 						if (!Switch.SetUIMode(0, ((UiMode)(this.Owner)).m_cs))
@@ -292,12 +292,12 @@ namespace MSecUIMode
 							Trace.WriteLine("Switched UI mode in database", TRACECATEGORY);
 						}
 						
-						SwitchProgress.PerformStep();
+						StepProgress();
 						break;
 					case 1:
 						if (currentUiMode == 0)
 						{
-							LBL_Progress.Text = "Switching config files...";
+							ShowProgress("Switching config files...");
 							
 							// If the swap fails, nothing else in this block runs and none of its
 							// progress steps are taken.
@@ -308,9 +308,9 @@ namespace MSecUIMode
 							else
 							{
 								Trace.WriteLine("Switched config files", TRACECATEGORY);
-								SwitchProgress.PerformStep();
+								StepProgress();
 
-								LBL_Progress.Text = "Deleting virtual directory...";
+								ShowProgress("Deleting virtual directory...");
 								if (!IIS.DeleteVirtualDirectory(OldRegValues.WebSiteNumber, OldRegValues.VirtualDirectory, out exception_thrown))
 								{
 									Trace.WriteLine("error:" + exception_thrown.Message, TRACECATEGORY);
@@ -328,7 +328,7 @@ namespace MSecUIMode
 									Trace.WriteLine("Deleted RSS virtual directory", TRACECATEGORY);
 								}
 
-								SwitchProgress.PerformStep();
+								StepProgress();
 								if (!IIS.CreateVirtualDirectory(RegValues.WebSiteNumber, RegValues.RssVirtualDirectory, RegValues.MailSecurityFolder + "WwwRss", out exception_thrown))
 								{
 									Trace.WriteLine("error:" + exception_thrown.Message, TRACECATEGORY);
@@ -337,9 +337,9 @@ namespace MSecUIMode
 								{
 									Trace.WriteLine("Created RSS virtual directory", TRACECATEGORY);
 								}
-								SwitchProgress.PerformStep();
+								StepProgress();
 
-								LBL_Progress.Text = "Modifying ASettings.xml...";
+								ShowProgress("Modifying ASettings.xml...");
 								if (!Switch.ModifyASettings(RegValues.SelraNixFolder, true, out exception_thrown))
 								{
 									Trace.WriteLine("error:" + exception_thrown.Message, TRACECATEGORY);
@@ -348,9 +348,9 @@ namespace MSecUIMode
 								{
 									Trace.WriteLine("Modified ASettings", TRACECATEGORY);
 								}
-								SwitchProgress.PerformStep();
+								StepProgress();
 								
-								LBL_Progress.Text = "Modifying start menu shortcut...";
+								ShowProgress("Modifying start menu shortcut...");
 								if (!Switch.EditShortcut(RegValues.SelraNixFolder, RegValues.MailSecurityFolder, RegValues.SelraNixFolder + "WwwLauncher\\SelraNix.ML.Cassini.Launcher.exe", out exception_thrown))
 								{
 									Trace.WriteLine("error:" + exception_thrown.Message, TRACECATEGORY);
@@ -359,7 +359,7 @@ namespace MSecUIMode
 								{
 									Trace.WriteLine("Modified start menu shortcuts", TRACECATEGORY);
 								}
-								SwitchProgress.PerformStep();
+								StepProgress();
 
 								if (!Switch.WriteRSSUsers(users, "//configuration/system.web/authorization", RegValues.SelraNixFolder, out exception_thrown))
 								{
@@ -369,9 +369,9 @@ namespace MSecUIMode
 								{
 									Trace.WriteLine("User access rules written", TRACECATEGORY);
 								}
-								SwitchProgress.PerformStep();
+								StepProgress();
 
-								LBL_Progress.Text = "Setting UI mode in database...";
+								ShowProgress("Setting UI mode in database...");
 								if (!Switch.SetUIMode(1, ((UiMode)(this.Owner)).m_cs))
 								{
 									Trace.WriteLine("error:" + exception_thrown.Message, TRACECATEGORY);
@@ -380,7 +380,7 @@ namespace MSecUIMode
 								{
 									Trace.WriteLine("Switched UI mode in database", TRACECATEGORY);
 								}
-								SwitchProgress.PerformStep();
+								StepProgress();
 							}
 						}
 						else
@@ -393,7 +393,7 @@ namespace MSecUIMode
 							{
 								Trace.WriteLine("User access rules written", TRACECATEGORY);
 							}
-							SwitchProgress.PerformStep();
+							StepProgress();
 
 							if (!IIS.DeleteVirtualDirectory(OldRegValues.WebSiteNumber, OldRegValues.RssVirtualDirectory, out exception_thrown))
 							{
@@ -403,7 +403,7 @@ namespace MSecUIMode
 							{
 								Trace.WriteLine("Deleted RSS virtual directory", TRACECATEGORY);
 							}
-							SwitchProgress.PerformStep();
+							StepProgress();
 
 							if (!IIS.CreateVirtualDirectory(RegValues.WebSiteNumber, RegValues.RssVirtualDirectory, RegValues.MailSecurityFolder + "WwwRss", out exception_thrown))
 							{
@@ -413,18 +413,18 @@ namespace MSecUIMode
 							{
 								Trace.WriteLine("Created RSS virtual directory", TRACECATEGORY);
 							}
-							SwitchProgress.PerformStep();
+							StepProgress();
 							
 							// Skip other SwitchProgress steps
-							SwitchProgress.PerformStep();
-							SwitchProgress.PerformStep();
-							SwitchProgress.PerformStep();
-							SwitchProgress.PerformStep();
+							StepProgress();
+							StepProgress();
+							StepProgress();
+							StepProgress();
 						}
 						break;
 				}
 
-				LBL_Progress.Text = "Writing registry entries...";
+				ShowProgress("Writing registry entries...");
 				// Written after the mode-specific steps and before the restarts, so the restarted
 				// services read the new values.
 				if (!RegValues.WriteRegistryEntries(out exception_thrown))
@@ -435,32 +435,32 @@ namespace MSecUIMode
 				{
 					Trace.WriteLine("Registry entries written", TRACECATEGORY);
 				}
-				SwitchProgress.PerformStep();
+				StepProgress();
 
-				LBL_Progress.Text = "Restarting MailSecurity Attendant service...";
+				ShowProgress("Restarting MailSecurity Attendant service...");
 				// The result of this restart is not checked, so the switch goes on even if this
 				// service fails to restart.
 				Switch.RestartService("msecmlhost", out exception_thrown);
-				SwitchProgress.PerformStep();
+				StepProgress();
 
 				if (tracingChanged != 0)
 				{
-					LBL_Progress.Text = "Restarting LANDETRO Scan Engine service...";
+					ShowProgress("Restarting LANDETRO Scan Engine service...");
 					Switch.RestartService("gfiscanm", out exception_thrown);
-					SwitchProgress.PerformStep();
+					StepProgress();
 
-					LBL_Progress.Text = "Restarting AutoUpdater service...";
+					ShowProgress("Restarting AutoUpdater service...");
 					Switch.RestartService("updatersvc", out exception_thrown);
-					SwitchProgress.PerformStep();
+					StepProgress();
 				}
 				else
 				{
-					SwitchProgress.PerformStep();
-					SwitchProgress.PerformStep();
-					SwitchProgress.PerformStep();
+					StepProgress();
+					StepProgress();
+					StepProgress();
 				}
 				
-				LBL_Progress.Text = "Restarting SelraNix Attendant service...";
+				ShowProgress("Restarting SelraNix Attendant service...");
 				if (!Switch.ServiceRestart(out exception_thrown))
 				{
 					Trace.WriteLine("error:" + exception_thrown.Message, TRACECATEGORY);
@@ -469,29 +469,43 @@ namespace MSecUIMode
 				{
 					Trace.WriteLine("SelraNix Attendant service successfully restarted", TRACECATEGORY);
 				}
-				SwitchProgress.PerformStep();
+				StepProgress();
 
 				Trace.WriteLine("Finished", TRACECATEGORY);
-				LBL_Progress.Text = "New settings applied successfully.";
+				ShowProgress("New settings applied successfully.");
 				if (switchingto == 1)
 				{
-					MessageBox.Show("Please make sure that http://127.0.0.1 is present in the Internet Explorer list of Trusted Sites before accessing the LANDETRO MailSecurity Configuration in local user interface mode.", "LANDETRO MailSecurity SwitchBoard", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+					this.Invoke((MethodInvoker)delegate { MessageBox.Show(this, "Please make sure that http://127.0.0.1 is present in the Internet Explorer list of Trusted Sites before accessing the LANDETRO MailSecurity Configuration in local user interface mode.", "LANDETRO MailSecurity SwitchBoard", MessageBoxButtons.OK, MessageBoxIcon.Warning); });
 				}
 			}
 			catch (Exception exc)
 			{
-				LBL_Progress.Text = "Failed to apply new settings.";
+				ShowProgress("Failed to apply new settings.");
 				// Leaves the bar at 80 of 120, so a failed run never shows as complete.
-				SwitchProgress.Value = 80;
+				this.Invoke((MethodInvoker)delegate { SwitchProgress.Value = 80; });
 				Trace.WriteLine("error: " + exc.Message, TRACECATEGORY);
 			}
-			BTN_Close.Enabled = true;
+			this.Invoke((MethodInvoker)delegate { BTN_Close.Enabled = true; });
+		}
+
+		/// <summary>
+		/// StartSwitch runs on its own thread; the dialog's controls are changed on the thread
+		/// that made them.
+		/// </summary>
+		private void ShowProgress(string text)
+		{
+			this.Invoke((MethodInvoker)delegate { LBL_Progress.Text = text; });
+		}
+
+		private void StepProgress()
+		{
+			this.Invoke((MethodInvoker)delegate { SwitchProgress.PerformStep(); });
 		}
 
 		private void Result_Load(object sender, System.EventArgs e)
 		{
 			// The switch runs on its own thread so Load returns and the dialog can show progress
-			// while files, IIS and services are changed. Because BTN_Close starts disabled and the
+			// while files, IIS and services are changed; it changes the controls through Invoke. Because BTN_Close starts disabled and the
 			// form has no control box, the dialog can only be closed after StartSwitch finishes.
 			ThreadStart _switch = new ThreadStart(this.StartSwitch);
 			Thread th_switch = new Thread(_switch);
@@ -588,7 +602,16 @@ namespace MSecUIMode
 				XmlTextReader xr = new XmlTextReader(selranixfolder + "Data\\asettings.xml");
 				// A null resolver stops the reader from fetching external DTDs or entities.
 				xr.XmlResolver = null;
-				myXmlDocument.Load(xr);
+				// The reader is closed once the document is read, also when that fails, because
+				// it holds the file that is saved over below.
+				try
+				{
+					myXmlDocument.Load(xr);
+				}
+				finally
+				{
+					xr.Close();
+				}
 				// Every PlugIn element at any depth is set. In local mode pEnabled is true, and in
 				// server mode it is false.
 				XmlNodeList xnl = myXmlDocument.SelectNodes("//PlugIn");
@@ -597,8 +620,6 @@ namespace MSecUIMode
 					xe.SetAttribute("Enabled", (pEnabled)?"true":"false");
 				}
 									
-				// The reader is closed before Save because it still holds the same file open.
-				xr.Close();
 				myXmlDocument.Save(selranixfolder + "Data\\asettings.xml");
 				return true;
 			}
@@ -687,7 +708,14 @@ namespace MSecUIMode
 				XmlDocument myXmlDocument = new XmlDocument();
 				XmlTextReader xr = new XmlTextReader(selranixfolder + "WwwConf\\web.config");
 				xr.XmlResolver = null;
-				myXmlDocument.Load(xr);
+				try
+				{
+					myXmlDocument.Load(xr);
+				}
+				finally
+				{
+					xr.Close();
+				}
 				XmlNodeList xnl = myXmlDocument.SelectNodes(xpath);
 
 				// The node list is reassigned at the end of pass 1, which is how pass 2 reaches
@@ -734,11 +762,9 @@ namespace MSecUIMode
 					}
 					xnl = myXmlDocument.SelectNodes(quarxpath);
 				}
-				xr.Close();
 				myXmlDocument.Save(selranixfolder + "WwwConf\\web.config");
 
-				WriteRSSUsers(users, xpath, selranixfolder, out exc);
-				return true;
+				return WriteRSSUsers(users, xpath, selranixfolder, out exc);
 			}
 			catch (Exception e)
 			{
@@ -757,7 +783,14 @@ namespace MSecUIMode
 				// MailSecurityFolder.
 				XmlTextReader xr = new XmlTextReader(selranixfolder + "MailSecurity\\WwwRss\\web.config");
 				xr.XmlResolver = null;
-				myXmlDocument.Load(xr);
+				try
+				{
+					myXmlDocument.Load(xr);
+				}
+				finally
+				{
+					xr.Close();
+				}
 				XmlNodeList xnl = myXmlDocument.SelectNodes(xpath);
 
 				string HT = "";
@@ -789,7 +822,6 @@ namespace MSecUIMode
 					newNode.Attributes.Append(newAtt);
 					myNode.AppendChild(newNode);
 				}
-				xr.Close();
 				myXmlDocument.Save(selranixfolder + "MailSecurity\\WwwRss\\web.config");
 				return true;
 			}

@@ -269,7 +269,14 @@ namespace MSecUIMode
 			// With no resolver, external DTDs and entities referenced by the file are not fetched
 			// while loading.
 			xtr.XmlResolver = null;
-			doc.Load(xtr);
+			try
+			{
+				doc.Load(xtr);
+			}
+			finally
+			{
+				xtr.Close();
+			}
 		
 			System.Xml.XmlNodeList nl = doc.SelectNodes(xpath);
 			System.Collections.ArrayList XMLMachines = new System.Collections.ArrayList();
@@ -278,9 +285,10 @@ namespace MSecUIMode
 			{
 				foreach (System.Xml.XmlNode reqNode in nlNode.ChildNodes)
 				{
-					// The wildcards "*" (all users) and "?" (anonymous) are skipped, so only named
-					// accounts reach the list. Only the first attribute of each entry is read.
-					if ((reqNode.Attributes[0].Value != "*") && (reqNode.Attributes[0].Value != "?") )
+					// The wildcards "*" (all users) and "?" (anonymous) and comments are skipped, so
+					// only named accounts reach the list. Only the first attribute of each entry is
+					// read.
+					if ((reqNode.Attributes != null) && (reqNode.Attributes[0].Value != "*") && (reqNode.Attributes[0].Value != "?") )
 					{
             UserObject uoRetValue = new UserObject();
             // The attribute name ("users" or "roles") becomes Type, matching the sub-item text
@@ -302,7 +310,6 @@ namespace MSecUIMode
 					}
 				}
 			}
-			xtr.Close();
 			return XMLMachines;
 		}
 
@@ -580,33 +587,39 @@ namespace MSecUIMode
 		private void BTN_ConfigUp_Click(object sender, System.EventArgs e)
 		{
 			// Going top-down moves adjacent selected rows up as one block. A row already at the
-			// top stays where it is.
+			// top, or right below selected rows that stay, stays where it is.
+			int firstFree = 0;
 			foreach(ListViewItem li in LV_ConfigUsers3.SelectedItems) 
 			{
 				int i = li.Index;
-				if (i > 0)
+				if (i > firstFree)
 				{
 					li.Remove();
 					LV_ConfigUsers3.Items.Insert(i - 1, li);
 					LV_ConfigUsers3.MoveEmbeddedControlsUp(i);
 				}
+				else
+					firstFree = i + 1;
 			}
 		}
 
 		private void BTN_ConfigDown_Click(object sender, System.EventArgs e)
 		{
 			// Going bottom-up keeps a lower selected row from being passed by the one above it.
-			// The last row stays where it is.
+			// The last row, or one right above selected rows that stay, stays where it is.
+			int lastFree = LV_ConfigUsers3.Items.Count - 1;
 			for (int i = LV_ConfigUsers3.SelectedItems.Count - 1; i > -1; i--)
 			{
 				ListViewItem li = LV_ConfigUsers3.SelectedItems[i];
 				int j = li.Index;
-				if (j < LV_ConfigUsers3.Items.Count - 1)
+				if (j < lastFree)
 				{
 					li.Remove();
 					LV_ConfigUsers3.Items.Insert(j + 1, li);
 					LV_ConfigUsers3.MoveEmbeddedControlsDown(j);
 				}
+				else
+					lastFree = j - 1;
 			}	
 		}
 
@@ -650,7 +663,9 @@ namespace MSecUIMode
 		
 		private void LV_ConfigUsers3_DragEnter(object sender, System.Windows.Forms.DragEventArgs e)
 		{
-			e.Effect = DragDropEffects.Move;
+			// Only a list's rows can be dropped here.
+			if (e.Data.GetDataPresent(typeof(ListView.SelectedListViewItemCollection)))
+				e.Effect = DragDropEffects.Move;
 		}
 
 		private void BTN_Cancel_Click(object sender, System.EventArgs e)

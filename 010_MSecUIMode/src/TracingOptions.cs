@@ -270,7 +270,14 @@ namespace MSecUIMode
 
             // Do not resolve external resources
             xmlReader.XmlResolver =  null;
-            xmlDocument.Load(xmlReader);
+            try
+            {
+                xmlDocument.Load(xmlReader);
+            }
+            finally
+            {
+                xmlReader.Close();
+            }
         
             XmlNodeList xmlNodeList = xmlDocument.SelectNodes(xpath);
             
@@ -289,7 +296,6 @@ namespace MSecUIMode
                 _debuglocation = xmlNodeList[0].Attributes["initializeData"].Value;
 
             }
-            xmlReader.Close();
         }
        
 
@@ -305,7 +311,16 @@ namespace MSecUIMode
 
             // Do not resolve external resources
             xmlReader.XmlResolver =  null;
-            xmlDocument.Load(xmlReader);
+            // The reader is closed once the document is read, also when that fails, since the
+            // file is saved over below.
+            try
+            {
+                xmlDocument.Load(xmlReader);
+            }
+            finally
+            {
+                xmlReader.Close();
+            }
             
             // The method assumes the file has a listeners node; if none exists, xmlNodeList[0] is
             // null and reading its children throws.
@@ -368,9 +383,6 @@ namespace MSecUIMode
                         break;
                 }
             }
-            // The reader is closed before Save because it still holds the file open, and saving
-            // over the same path would otherwise fail.
-            xmlReader.Close();
             xmlDocument.Save(source);
         }
         #endregion
@@ -420,7 +432,15 @@ namespace MSecUIMode
 
             // Keys are always read under HKEY_LOCAL_MACHINE, so the paths given must be relative
             // to that hive.
-            return Convert.ToInt32(md.GetValue(rValue));
+            try
+            {
+                return Convert.ToInt32(md.GetValue(rValue));
+            }
+            finally
+            {
+                if (md != null)
+                    md.Close();
+            }
         }
 
         private void SetDwordRegistryEntry(string key, string rValue, int val)
@@ -431,7 +451,15 @@ namespace MSecUIMode
             // The key is opened writable, which needs rights to HKEY_LOCAL_MACHINE, and it is
             // never created here; it has to exist already.
             RegistryKey md = rKey.OpenSubKey(keyToUse, true);
-            md.SetValue(rValue, val);
+            try
+            {
+                md.SetValue(rValue, val);
+            }
+            finally
+            {
+                if (md != null)
+                    md.Close();
+            }
         }
 
         #endregion

@@ -789,6 +789,8 @@ namespace MSecUIMode
 			catch(Exception ex)
 			{
 				MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				// No site numbers: none is selected, and Apply falls back to site 1.
+				CMB_Sites.Tag = new ArrayList();
 			}
 
             TXB_VirtualDirAlias.Text = RegValues.VirtualDirectory;
@@ -928,10 +930,13 @@ namespace MSecUIMode
 
 			// Takes the text inside the last parentheses of the selected item, which the load step
 			// built as arr[1] + " (" + arr[2] + ")". Example: "Site (x)" with RSS directory "R"
-			// gives "x/R".
+			// gives "x/R". With no site selected the address stays as it is.
+			if(CMB_Sites.Text.LastIndexOf(")") > CMB_Sites.Text.LastIndexOf("("))
+			{
 			RegValues.IISRSSAddress = CMB_Sites.Text.Substring(CMB_Sites.Text.LastIndexOf("(") + 1, 
 			CMB_Sites.Text.LastIndexOf(")") - CMB_Sites.Text.LastIndexOf("(") - 1) + 
 			"/" + TXB_RssVirtualDir.Text;
+			}
 
 			// Site number fallback order: selected index, then the entry found by FindString on
 			// the text, then the first entry, then 1.
@@ -953,9 +958,9 @@ namespace MSecUIMode
 					{
 						RegValues.WebSiteNumber = Convert.ToInt32(((ArrayList)CMB_Sites.Tag)[0]);
 					}
-					catch(Exception)
+					catch(Exception lastErr)
 					{
-						Trace.WriteLine("error: "+ex.Message, TRACECATEGORY);
+						Trace.WriteLine("error: "+lastErr.Message, TRACECATEGORY);
 						RegValues.WebSiteNumber = 1;
 					}
 				}
@@ -1016,18 +1021,23 @@ namespace MSecUIMode
                     if (res == DialogResult.OK)
                         BTN_Apply.Enabled = true;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
 			}
 		}
 		#endregion
 		private void BTN_OK_Click(object sender, System.EventArgs e)
 		{
-			// Application.Exit follows whether or not Apply finished or stopped on a validation
-			// message.
+			// Apply leaves itself enabled when it stopped on a validation message; the changes are
+			// still pending then, and the application stays open.
 			if(BTN_Apply.Enabled)
+			{
 				BTN_Apply_Click(null, null);
+				if(BTN_Apply.Enabled)
+					return;
+			}
 			Application.Exit();
 			return;
 		}

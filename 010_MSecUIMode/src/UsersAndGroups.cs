@@ -331,7 +331,14 @@ namespace MSecUIMode
 			// With no resolver, loading does not fetch any external DTD or entity the file refers
 			// to.
 			xreader.XmlResolver = null;
-			xdoc.Load(xreader);
+			try
+			{
+				xdoc.Load(xreader);
+			}
+			finally
+			{
+				xreader.Close();
+			}
 			XmlNodeList nodes = xdoc.SelectNodes(xpath);
 			ArrayList list = new ArrayList();
 			foreach (XmlNode node in nodes)
@@ -339,8 +346,8 @@ namespace MSecUIMode
 				foreach (XmlNode user in node.ChildNodes)
 				{
 					// The "*" and "?" wildcard entries of the authorization section are not
-					// listed, so the dialog never shows or edits them.
-					if (user.Attributes[0].Value != "*" && user.Attributes[0].Value != "?")
+					// listed, so the dialog never shows or edits them; nor are comments.
+					if (user.Attributes != null && user.Attributes[0].Value != "*" && user.Attributes[0].Value != "?")
 					{
 						UserObject userObj = new UserObject();
 						userObj.Type = user.Attributes[0].Name;
@@ -353,7 +360,6 @@ namespace MSecUIMode
 					}
 				}
 			}
-			xreader.Close();
 			return list;
 		}
 
@@ -751,34 +757,41 @@ namespace MSecUIMode
 
 		private void BTN_ConfigUp_Click(object sender, System.EventArgs e)
 		{
-			// Selected items come in ascending order, so moving each up one place never swaps two
-			// selected rows. A row already at index 0 stays put.
+			// Selected items come in ascending order. A row at index 0, or right below selected rows
+			// that stay, stays put, so two selected rows never swap.
+			int firstFree = 0;
 			foreach (ListViewItem item in this.LV_ConfigUsers3.SelectedItems)
 			{
 				int index = item.Index;
-				if (index > 0) 
+				if (index > firstFree) 
 				{
 					item.Remove();
 					this.LV_ConfigUsers3.Items.Insert(index-1, item);
 					this.LV_ConfigUsers3.MoveEmbeddedControlsUp(index);
 				}
+				else
+					firstFree = index + 1;
 			}
 		}
 
 		private void BTN_ConfigDown_Click(object sender, System.EventArgs e)
 		{
 			// Walks the selection from the bottom up so lower rows move first. For example, with
-			// rows 2 and 3 selected, 3 moves to 4 before 2 moves to 3.
+			// rows 2 and 3 selected, 3 moves to 4 before 2 moves to 3. The last row, or one right
+			// above selected rows that stay, stays put.
+			int lastFree = this.LV_ConfigUsers3.Items.Count-1;
 			for (int i=this.LV_ConfigUsers3.SelectedItems.Count-1;i>-1; i--)
 			{
 				ListViewItem item = this.LV_ConfigUsers3.SelectedItems[i];
 				int index = item.Index;
-				if (index < this.LV_ConfigUsers3.Items.Count-1) 
+				if (index < lastFree) 
 				{
 					item.Remove();
 					this.LV_ConfigUsers3.Items.Insert(index+1, item);
 					this.LV_ConfigUsers3.MoveEmbeddedControlsDown(index);
 				}
+				else
+					lastFree = index - 1;
 			}
 		}
 
@@ -816,7 +829,9 @@ namespace MSecUIMode
 
 		private void LV_QuarUsers3_DragEnter(object sender, System.Windows.Forms.DragEventArgs e)
 		{
-			e.Effect = DragDropEffects.Move;
+			// Only the other list's rows can be dropped here.
+			if (e.Data.GetDataPresent(typeof(ListView.SelectedListViewItemCollection)))
+				e.Effect = DragDropEffects.Move;
 		}
 
 		private void LV_ConfigUsers3_ItemDrag(object sender , ItemDragEventArgs e)
@@ -826,30 +841,36 @@ namespace MSecUIMode
 
 		private void BTN_QuarUp_Click(object sender, System.EventArgs e)
 		{
+			int firstFree = 0;
 			foreach (ListViewItem item in this.LV_QuarUsers3.SelectedItems)
 			{
 				int index = item.Index;
-				if (index > 0) 
+				if (index > firstFree) 
 				{
 					item.Remove();
 					this.LV_QuarUsers3.Items.Insert(index-1, item);
 					this.LV_QuarUsers3.MoveEmbeddedControlsUp(index);
 				}
+				else
+					firstFree = index + 1;
 			}
 		}
 
 		private void BTN_QuarDown_Click(object sender, System.EventArgs e)
 		{
+			int lastFree = this.LV_QuarUsers3.Items.Count-1;
 			for (int i=this.LV_QuarUsers3.SelectedItems.Count - 1;i>-1; i--)
 			{
 				ListViewItem item = this.LV_QuarUsers3.SelectedItems[i];
 				int index = item.Index;
-				if (index < this.LV_QuarUsers3.Items.Count-1) 
+				if (index < lastFree) 
 				{
 					item.Remove();
 					this.LV_QuarUsers3.Items.Insert(index+1, item);
 					this.LV_QuarUsers3.MoveEmbeddedControlsDown(index);
 				}
+				else
+					lastFree = index - 1;
 			}
 		}
 
@@ -887,7 +908,9 @@ namespace MSecUIMode
 
 		private void LV_ConfigUsers3_DragEnter(object sender, System.Windows.Forms.DragEventArgs e)
 		{
-			e.Effect = DragDropEffects.Move;
+			// Only the other list's rows can be dropped here.
+			if (e.Data.GetDataPresent(typeof(ListView.SelectedListViewItemCollection)))
+				e.Effect = DragDropEffects.Move;
 		}
 
 		private void BTN_Cancel_Click(object sender, System.EventArgs e)

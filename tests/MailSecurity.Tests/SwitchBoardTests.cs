@@ -80,6 +80,18 @@ namespace MailSecurity.Tests
 			return rules;
 		}
 
+		/// <summary>
+		/// Selects the named rows and presses the button on the dialog's thread
+		/// </summary>
+		static void Move(Form dlg, ListView lv, string button, params string[] names)
+		{
+			H.On(dlg, () =>
+			{
+				foreach(ListViewItem li in lv.Items) li.Selected = Array.IndexOf(names, li.Text) >= 0;
+				H.Find<Button>(dlg, button).PerformClick();
+			});
+		}
+
 		static string Names(ListView lv)
 		{
 			string names = "";
@@ -131,9 +143,17 @@ namespace MailSecurity.Tests
 
 		/// <summary>
 		/// Clicks Apply and waits for the Result dialog to finish, and for the warning it shows
-		/// when it applies local mode, and closes it.
+		/// when it applies local mode, and closes it. A control touched from another thread than
+		/// its own throws meanwhile.
 		/// </summary>
 		static void Apply(H h, UiMode ui)
+		{
+			Control.CheckForIllegalCrossThreadCalls = true;
+			try { ApplyAndWait(h, ui); }
+			finally { Control.CheckForIllegalCrossThreadCalls = false; }
+		}
+
+		static void ApplyAndWait(H h, UiMode ui)
 		{
 			bool local = false;
 			H.On(ui, () => local = H.Find<RadioButton>(ui, "RB_Local").Checked);
@@ -240,9 +260,17 @@ namespace MailSecurity.Tests
 		public void VirtualDirectoryNamesAreChecked()
 		{
 			string before = File.ReadAllText(root + "WwwConf/web.config");
+			// a site that is not there any more: none is selected, and the first one is checked
+			Registry.LocalMachine.OpenSubKey(MailSecurityKey, true).SetValue("WebSiteNum", 3);
 			UiMode ui;
 			H h = Start(out ui);
-			H.On(ui, () => H.Find<RadioButton>(ui, "RB_IIS").Checked = true);
+			H.On(ui, () =>
+			{
+				H.Find<RadioButton>(ui, "RB_IIS").Checked = true;
+				Assert.Equal(-1, H.Find<ComboBox>(ui, "CMB_Sites").SelectedIndex);
+			});
+			H.Press(H.Find<Button>(ui, "BTN_Apply"));
+			Assert.Equal("The virtual directory selected already exists", h.WaitForMessage());
 			foreach(string[] names in new[] { new[] { "Same", "Same", "Virtual directories cannot be named the same. Please change the virtual directory names and try again." },
 				new[] { "Mail Security", "MailSecurityRss", "Invalid virtual directory. Please change virtual directory name and try again." },
 				new[] { "", "MailSecurityRss", "Invalid virtual directory. Please change virtual directory name and try again." },
@@ -257,6 +285,11 @@ namespace MailSecurity.Tests
 				H.Press(H.Find<Button>(ui, "BTN_Apply"));
 				Assert.Equal(names[2], h.WaitForMessage());
 			}
+			// OK applies as well, and stays open on a refused name
+			H.Press(H.Find<Button>(ui, "BTN_OK"));
+			Assert.Equal("The virtual directory selected already exists", h.WaitForMessage());
+			Settle(ui);
+			H.On(ui, () => Assert.True(ui.Visible));
 			Assert.Equal(before, File.ReadAllText(root + "WwwConf/web.config"));
 			Assert.Equal("1", cs.Read("Rule://general/<General>").GetValue("UIMODE"));
 			Close(h, ui);
@@ -302,6 +335,21 @@ namespace MailSecurity.Tests
 				foreach(ListViewItem li in config.Items) li.Selected = li.Text == "CORP\\cwhite";
 				H.Find<Button>(dlg, "BTN_ConfigUp").PerformClick();
 				Assert.Equal("CORP\\cwhite;CORP\\Mail Admins;" + machine + "\\Administrators;", Names(config));
+			});
+			// Selected rows that cannot all move keep their order
+			Move(dlg, config, "BTN_ConfigUp", "CORP\\cwhite", "CORP\\Mail Admins");
+			Move(dlg, config, "BTN_ConfigDown", "CORP\\Mail Admins", machine + "\\Administrators");
+			ListViewEx quar = H.Find<ListViewEx>(dlg, "LV_QuarUsers3");
+			H.Press(H.Find<Button>(dlg, "BTN_AddQuarUsers"));
+			Pick(h, "Carol White");
+			end = DateTime.Now.AddSeconds(10);
+			while(quar.Items.Count < 2 && DateTime.Now < end) Thread.Sleep(100);
+			Move(dlg, quar, "BTN_QuarUp", "CORP\\bjones", "CORP\\cwhite");
+			Move(dlg, quar, "BTN_QuarDown", "CORP\\bjones", "CORP\\cwhite");
+			H.On(dlg, () =>
+			{
+				Assert.Equal("CORP\\cwhite;CORP\\Mail Admins;" + machine + "\\Administrators;", Names(config));
+				Assert.Equal("CORP\\bjones;CORP\\cwhite;", Names(quar));
 				foreach(ListViewItem li in config.Items) li.Selected = false;
 				H.Click((CheckBox)config.GetEmbeddedControl(3, 0));
 				Assert.False(((CheckBox)config.GetEmbeddedControl(2, 0)).Checked);
@@ -318,6 +366,8 @@ namespace MailSecurity.Tests
 			Pick(h, "Bob Jones");
 			end = DateTime.Now.AddSeconds(10);
 			while(H.Find<ListView>(rss, "LV_ConfigUsers3").Items.Count < 2 && DateTime.Now < end) Thread.Sleep(100);
+			Move(rss, H.Find<ListView>(rss, "LV_ConfigUsers3"), "BTN_ConfigUp", "CORP\\asmith", "CORP\\bjones");
+			Move(rss, H.Find<ListView>(rss, "LV_ConfigUsers3"), "BTN_ConfigDown", "CORP\\asmith", "CORP\\bjones");
 			H.Press(H.Find<Button>(rss, "BTN_OK"));
 			while(rss.Visible) Thread.Sleep(100);
 			Apply(h, ui);
@@ -369,6 +419,7 @@ namespace MailSecurity.Tests
 				return s;
 			};
 			Assert.Equal("", read(0, false));
+			File.WriteAllText(root + "WwwConf/web.config.iis", File.ReadAllText(root + "WwwConf/web.config.iis").Replace("<authorization>", "<authorization><!-- administrators -->"));
 			Assert.Equal("CORP\\Mail Admins+roles;CORP\\asmith+users;", read(1, false));
 			Assert.Equal("CORP\\asmith+users;", read(0, true));
 
