@@ -53,6 +53,7 @@ namespace MailSecurity.Tests
 				"<item><path checked=\"1\" filename=\"product.config\" wildcard=\"\" destination=\"Product\">[$prodRoot$]product.config</path></item></Class>" +
 			"<Class><Heading>CRS</Heading><item><subKey checked=\"1\" recursive=\"1\" rootKey=\"HKEY_LOCAL_MACHINE\">[$prodRoot$]</subKey></item></Class>" +
 			"<Class><Heading>PLI</Heading><item><path checked=\"1\" recursive=\"1\">[$prodRoot$]</path></item></Class>" +
+			"<Class><Heading>IIS</Heading><item><path checked=\"1\" displaylabel=\"Web site\" recursive=\"0\">IIS://localhost/W3SVC/[$WebsiteNum$]</path><WebsiteNum location=\"[$prodRoot$]\" value=\"WebSiteNum\" /></item></Class>" +
 			"<Class><Heading>DNFI</Heading><item /></Class>";
 
 		static string Report(string dir)
@@ -92,7 +93,7 @@ namespace MailSecurity.Tests
 				return 0;
 			});
 
-			// each start reads a troublecfg.xml of its own: Main leaves the file open
+			// each start reads a troublecfg.xml of its own
 			dir = TestServiceHost.NewFolder();
 			File.WriteAllText(dir + "troublecfg.xml", "<Classes><usekey>");
 			Assert.Equal(new[] { "The troubleshooter's configuration file, troublecfg.xml, could not be loaded.",
@@ -145,20 +146,28 @@ namespace MailSecurity.Tests
 				Assert.Contains("Steps to reproduce\r\n==============================================================================\r\n\r\nSend an offer", answers);
 				type("txtMoreInformation", "Exchange in front");
 				CheckedListBox classes = WinFormsHarness.Find<CheckedListBox>(sheet, "DataCollectionList");
-				next();
-
-				shown("txtSupportFolder");
+				// the collection runs on a thread of its own and touches the page's controls through Invoke
+				Control.CheckForIllegalCrossThreadCalls = true;
+				try
+				{
+					next();
+					shown("txtSupportFolder");
+				}
+				finally
+				{
+					Control.CheckForIllegalCrossThreadCalls = false;
+				}
 				Assert.Equal(dir + "support", page.Text.Replace('\\', '/'));
 				WinFormsHarness.On(sheet, () => Assert.StartsWith("Send the archive by e-mail", WinFormsHarness.Find<TextBox>(sheet, "txtUploadInstructions").Text));
 				Assert.Equal("BF", buttons());
-				Assert.Equal(6, classes.CheckedItems.Count);
+				Assert.Equal(7, classes.CheckedItems.Count);
 				WinFormsHarness.On(sheet, sheet.FinishButton.PerformClick);
 				return 0;
 			});
 
 			string report = Report(dir);
 			foreach(string heading in new[] { "Environment Information", "Network Information", "Important Product Files Copied", "Registry Settings",
-				"Product listing information", ".NET Framework Information" })
+				"Product listing information", "IIS Information", ".NET Framework Information" })
 				Assert.Contains("\r\n" + heading + "\r\n", report);
 			Assert.EndsWith("User Provided Information\r\n==============================================================================\r\n\r\nExchange in front\r\n", report);
 		}
@@ -197,6 +206,8 @@ namespace MailSecurity.Tests
 			data.SuitePath = dir + "suite/";
 			Directory.CreateDirectory(data.SupportFolderPath);
 			SystemInformation si = page ?? new SystemInformation(ref data);
+			// the collectors step the page's progress bar through Invoke, as on the wizard's worker
+			IntPtr handle = si.Handle;
 			MemoryStream ms = new MemoryStream();
 			StreamWriter sw = new StreamWriter(ms);
 			foreach(XmlNode c in cfg.SelectNodes("//Class"))
@@ -236,6 +247,8 @@ namespace MailSecurity.Tests
 			Assert.Contains(string.Format("\t{0,-48} - {1,18} bytes - ", "product.config", 17), r);
 			Assert.Contains(string.Format("\t{0,-48} - {1,18} bytes - ", "product.log", 7), r);
 			Assert.Equal("<configuration />", File.ReadAllText(dir + "support/v4.0.30319/config/machine.config"));
+			// the product's key holds no site number
+			Assert.Contains("Web site [IIS://localhost/W3SVC/] \r\n\r\n", r);
 		}
 	}
 
@@ -299,14 +312,14 @@ namespace MailSecurity.Tests
 			XmlDocument cfg = new XmlDocument();
 			cfg.Load(ts.Install("<Class><Heading>COI</Heading>" + Item("SELECT ComponentId, InprocServer32 FROM Win32_ClassicCOMClassSetting WHERE InprocServer32 LIKE '[$prodRoot$]%'",
 				"ComponentId", "InprocServer32") + "</Class>"));
-			SystemInformation page = ts.RunMain(h =>
+			string r = ts.RunMain(h =>
 			{
 				WizardSheet sheet = h.WaitFor<WizardSheet>();
 				SystemInformation p = null;
-				WinFormsHarness.On(sheet, () => { foreach(object o in sheet.Pages) p = o as SystemInformation ?? p; sheet.Close(); });
-				return p;
+				string collected = null;
+				WinFormsHarness.On(sheet, () => { foreach(object o in sheet.Pages) p = o as SystemInformation ?? p; collected = ts.Collect(cfg, p); sheet.Close(); });
+				return collected;
 			});
-			string r = ts.Collect(cfg, page);
 			Assert.Contains(string.Format("{0,-40}{1,-64}\r\n\r\n{2,-40}{3,-64}\r\n", "ComponentId", "InprocServer32", clsid, ts.dir + @"suite/product\dlelib"), r);
 			Assert.DoesNotContain("other", r);
 		}

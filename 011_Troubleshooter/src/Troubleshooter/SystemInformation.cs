@@ -277,7 +277,9 @@ public partial class SystemInformation : InternalWizardPage
 	private void GatherSystemInformation()
 	{
 		WorkerThreadFinished = false;
-		this.progressBar1.Visible = true;
+		// The controls are changed on the thread that owns them, as the list and the Next button
+		// below are.
+		this.Invoke(new MethodInvoker(ShowProgressBar));
 
 		//Setup read and write page
 		XmlDocument RequestFile = ReadXmlFile("troublecfg.xml");
@@ -290,44 +292,53 @@ public partial class SystemInformation : InternalWizardPage
 		foreach(XmlNode ClassNode in RequestFile.SelectNodes("//Classes//Class"))
 		{
 			//Find the correct function to do the majority of the work
-			switch(ClassNode.SelectSingleNode("Heading").InnerText)
+			// A collector that fails leaves a line in the report, and the others still run.
+			try
 			{
-				case "EI":		CollectEI(ClassNode, sw);
-					break;
+				switch(ClassNode.SelectSingleNode("Heading").InnerText)
+				{
+					case "EI":		CollectEI(ClassNode, sw);
+						break;
 
-				case "OSI":		CollectOSI(ClassNode, sw);
-					break;
+					case "OSI":		CollectOSI(ClassNode, sw);
+						break;
 
-				case "RPI":		CollectRPI(ClassNode, sw);
-					break;
+					case "RPI":		CollectRPI(ClassNode, sw);
+						break;
 
-				case "SI":		CollectSI(ClassNode, sw);
-					break;
+					case "SI":		CollectSI(ClassNode, sw);
+						break;
 
-				case "NI":		CollectNI(ClassNode, sw);
-					break;
+					case "NI":		CollectNI(ClassNode, sw);
+						break;
 
-				case "CF":		CollectCF(ClassNode, sw);
-					break;
+					case "CF":		CollectCF(ClassNode, sw);
+						break;
 
-				case "CRS":		CollectCRS(ClassNode, sw);
-					break;
+					case "CRS":		CollectCRS(ClassNode, sw);
+						break;
 
-				case "CEL":		CollectCEL(ClassNode, sw);
-					break;
+					case "CEL":		CollectCEL(ClassNode, sw);
+						break;
 
-				case "COI":		CollectCOI(ClassNode, sw);
-					break;
+					case "COI":		CollectCOI(ClassNode, sw);
+						break;
 
-				case "PLI":		CollectPLI(ClassNode, sw);
-					break;
+					case "PLI":		CollectPLI(ClassNode, sw);
+						break;
 
-				case "IIS":		CollectIIS(ClassNode, sw);
-					break;
+					case "IIS":		CollectIIS(ClassNode, sw);
+						break;
 
-				case "DNFI":	CollectDNFI(ClassNode, sw);
-					break;
+					case "DNFI":	CollectDNFI(ClassNode, sw);
+						break;
 
+				}
+			}
+			catch(Exception e)
+			{
+				sw.Write(String.Format("\r\n[{0}] :: [Information collection failed]\r\n{1}\r\n", ClassNode.SelectSingleNode("Heading").InnerText, e));
+				sw.Flush();
 			}
 
 			// The list is scrolled and ticked on the thread that owns it, like the Next click below;
@@ -343,10 +354,8 @@ public partial class SystemInformation : InternalWizardPage
 		// Close the writer and underlying file.
 		sw.Close();
 
-		this.SetWizardButtons(WizardButtons.Back | WizardButtons.Cancel | WizardButtons.Next);
-
-		//Change wizard cursor
-		ParentForm.Cursor = Cursors.Arrow;
+		// Buttons and cursor are set back on the wizard's thread.
+		this.Invoke(new MethodInvoker(RestoreWizard));
 
 		//Set the flag so the Worker won't run again
 		WorkerThreadFinished = true;
@@ -390,7 +399,7 @@ public partial class SystemInformation : InternalWizardPage
 					}
 				}
 			}
-			progressBar1.PerformStep();
+			progressBar1.Invoke(new MethodInvoker(progressBar1.PerformStep));
 		}
 		EI = EI + "\r\n";
 		EI = EI + "\r\n";
@@ -496,7 +505,7 @@ public partial class SystemInformation : InternalWizardPage
 					OSI = OSI + String.Format("WMI Query failed.");
 				}
 			}
-			progressBar1.PerformStep();
+			progressBar1.Invoke(new MethodInvoker(progressBar1.PerformStep));
 			OSI = OSI + "==============================================================================\r\n\r\n";
 		}
 		OSI = OSI + "\r\n";
@@ -649,7 +658,7 @@ public partial class SystemInformation : InternalWizardPage
 				}
 			}
 
-			progressBar1.PerformStep();
+			progressBar1.Invoke(new MethodInvoker(progressBar1.PerformStep));
 		}
 
 		RPI = RPI + "\r\n";
@@ -855,7 +864,7 @@ public partial class SystemInformation : InternalWizardPage
 				}
 			}
 
-			progressBar1.PerformStep();
+			progressBar1.Invoke(new MethodInvoker(progressBar1.PerformStep));
 
 		} //End of foreach - ClassSubElement
 		CollectingMSInfo = false;
@@ -886,7 +895,7 @@ public partial class SystemInformation : InternalWizardPage
 
 			NI = NI + CallCommandLine(CommandLine, Arguments);
 
-			progressBar1.PerformStep();
+			progressBar1.Invoke(new MethodInvoker(progressBar1.PerformStep));
 		}
 
 		NI = NI + "\r\n";
@@ -957,7 +966,7 @@ public partial class SystemInformation : InternalWizardPage
 				}
 			}
 
-			progressBar1.PerformStep();
+			progressBar1.Invoke(new MethodInvoker(progressBar1.PerformStep));
 		}
 
 		CF = CF + "\r\n";
@@ -1031,7 +1040,7 @@ public partial class SystemInformation : InternalWizardPage
 				}
 			}
 
-			progressBar1.PerformStep();
+			progressBar1.Invoke(new MethodInvoker(progressBar1.PerformStep));
 		}
 
 		CRS = CRS + "\r\n";
@@ -1149,7 +1158,7 @@ public partial class SystemInformation : InternalWizardPage
 				}
 			}
 
-			progressBar1.PerformStep();
+			progressBar1.Invoke(new MethodInvoker(progressBar1.PerformStep));
 		}
 
 		CEL = CEL + "\r\n";
@@ -1258,7 +1267,7 @@ public partial class SystemInformation : InternalWizardPage
 				}
 			}
 
-			progressBar1.PerformStep();
+			progressBar1.Invoke(new MethodInvoker(progressBar1.PerformStep));
 		}
 
 		COI = COI + "\r\n";
@@ -1293,7 +1302,7 @@ public partial class SystemInformation : InternalWizardPage
 				TempPath = TempPath.Replace("[$LANDETROCommon$]", Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles) + @"\");
 				RecursiveFileListing(TempPath, Recursively, ref PLI);
 			}
-			progressBar1.PerformStep();
+			progressBar1.Invoke(new MethodInvoker(progressBar1.PerformStep));
 		}
 		PLI = PLI + "\r\n";
 		PLI = PLI + "\r\n";
@@ -1327,8 +1336,8 @@ public partial class SystemInformation : InternalWizardPage
 				XmlNode WebsiteNumNode;
 
 				// These placeholders are filled with registry values read from HKEY_LOCAL_MACHINE
-				// at paths given in the item. Those lookups are outside the try below, so a
-				// missing key or value throws out of CollectIIS.
+				// at paths given in the item. A missing key or value leaves the placeholder empty,
+				// and the lookup below then reports n/a.
 				if(IISDumpPath.IndexOf("[$WebsiteNum$]") > -1)
 				{
 					 WebsiteNumNode = ClassSubElement1.SelectSingleNode("WebsiteNum");
@@ -1340,8 +1349,9 @@ public partial class SystemInformation : InternalWizardPage
 
 					RegistryKey WebsiteNumKey = null;
 					WebsiteNumKey = Registry.LocalMachine.OpenSubKey(WebsiteNumLocation);
-					IISDumpPath = IISDumpPath.Replace("[$WebsiteNum$]", WebsiteNumKey.GetValue(WebsiteNumKeyName).ToString());
-					WebsiteNumKey.Close();
+					IISDumpPath = IISDumpPath.Replace("[$WebsiteNum$]", (WebsiteNumKey == null) ? "" : Convert.ToString(WebsiteNumKey.GetValue(WebsiteNumKeyName)));
+					if(WebsiteNumKey != null)
+						WebsiteNumKey.Close();
 				}
 				if(IISDumpPath.IndexOf("[$VirtualDir$]") > -1)
 				{
@@ -1354,8 +1364,9 @@ public partial class SystemInformation : InternalWizardPage
 
 					RegistryKey VirtualDirKey = null;
 					VirtualDirKey = Registry.LocalMachine.OpenSubKey(VirtualDirLocation);
-					IISDumpPath = IISDumpPath.Replace("[$VirtualDir$]", VirtualDirKey.GetValue(VirtualDirKeyName).ToString());
-					VirtualDirKey.Close();
+					IISDumpPath = IISDumpPath.Replace("[$VirtualDir$]", (VirtualDirKey == null) ? "" : Convert.ToString(VirtualDirKey.GetValue(VirtualDirKeyName)));
+					if(VirtualDirKey != null)
+						VirtualDirKey.Close();
 				}
 
 
@@ -1374,7 +1385,7 @@ public partial class SystemInformation : InternalWizardPage
 				IIS = IIS + "\r\n";
 			}
 
-			progressBar1.PerformStep();
+			progressBar1.Invoke(new MethodInvoker(progressBar1.PerformStep));
 		}
 
 		IIS = IIS + "\r\n";
@@ -1445,7 +1456,7 @@ public partial class SystemInformation : InternalWizardPage
 				DNFI = DNFI + String.Format("Failed to enumerate.\r\n{0}\r\n", e);
 			}
 
-			progressBar1.PerformStep();
+			progressBar1.Invoke(new MethodInvoker(progressBar1.PerformStep));
 		}
 		DNFI = DNFI + "\r\n";
 		DNFI = DNFI + "\r\n";
@@ -1481,7 +1492,7 @@ public partial class SystemInformation : InternalWizardPage
 		}
 		catch(Exception e)
 		{
-			OutputInformation = OutputInformation + String.Format(TabToken + "     [n/a]\r\n");
+			OutputInformation = OutputInformation + String.Format(TabToken + "     [n/a]\r\n", "");
 		}
 
 		//Recursively process this data
@@ -1848,6 +1859,7 @@ public partial class SystemInformation : InternalWizardPage
 			}
 		}
 
+		rk.Close();
 		return Output;
 	}
 	#endregion
@@ -1886,6 +1898,19 @@ public partial class SystemInformation : InternalWizardPage
 			DataCollectionList.SetItemCheckState(ClassCounter, CheckState.Checked);
 	}
 
+	private void ShowProgressBar()
+	{
+		this.progressBar1.Visible = true;
+	}
+
+	private void RestoreWizard()
+	{
+		this.SetWizardButtons(WizardButtons.Back | WizardButtons.Cancel | WizardButtons.Next);
+
+		//Change wizard cursor
+		ParentForm.Cursor = Cursors.Arrow;
+	}
+
 	private void ClickTheNextButton()
 	{
 		WizardSheet TempWizardSheet;
@@ -1904,7 +1929,14 @@ public partial class SystemInformation : InternalWizardPage
 		XmlReader.EntityHandling = System.Xml.EntityHandling.ExpandEntities;
 
 		XmlDocument RequestFile = new XmlDocument();
-		RequestFile.Load(XmlReader);
+		try
+		{
+			RequestFile.Load(XmlReader);
+		}
+		finally
+		{
+			XmlReader.Close();
+		}
 
 		return RequestFile;
 	}

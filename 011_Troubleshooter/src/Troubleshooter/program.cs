@@ -52,9 +52,10 @@ namespace Troubleshooter
 			bool bConfigApproved=false;
 			string sProductKey ="";
 			string sSuiteKey ="";
+			XmlTextReader textReader = null;
 			try
 			{
-				XmlTextReader textReader = new XmlTextReader("troublecfg.xml");
+				textReader = new XmlTextReader("troublecfg.xml");
 				// With no resolver set on each layer, external DTDs and entities are never fetched
 				// while loading the configuration.
 				textReader.XmlResolver = null;
@@ -75,6 +76,11 @@ namespace Troubleshooter
 			{
 				MessageBox.Show(GlobalWizardData.MyManager.GetString("XML Configuration Load Error"),GlobalWizardData.MyManager.GetString("Wizard Heading"),MessageBoxButtons.OK,MessageBoxIcon.Error);
 			}
+			finally
+			{
+				if (textReader != null)
+					textReader.Close();
+			}
 			/// Show an error if the product is not installed
 			/// Show an error if the suite is not installed
 			/// Read the registry for the installation
@@ -86,11 +92,13 @@ namespace Troubleshooter
 				// and is reported as product not installed.
 				rk = Registry.LocalMachine.OpenSubKey(sProductKey);
 				GlobalWizardData.ProductPath = rk.GetValue("path").ToString();
+				rk.Close();
 				// A trailing backslash is enforced so later code can append file names directly.
 				if (!GlobalWizardData.ProductPath.EndsWith(@"\"))
 					GlobalWizardData.ProductPath += @"\";
 				rk = Registry.LocalMachine.OpenSubKey(sSuiteKey);
 				GlobalWizardData.SuitePath = rk.GetValue("path").ToString();
+				rk.Close();
 				if (!GlobalWizardData.SuitePath.EndsWith(@"\"))
 					GlobalWizardData.SuitePath += @"\";
 				bInstallPathsFound = true;
