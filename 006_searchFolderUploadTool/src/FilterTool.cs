@@ -46,14 +46,20 @@ namespace searchFolderUploadTool
 				if (subFilter.Equals("filterPack"))
 				{
 					//i inherited a packfilter..
-					string subFilterStr = filterStr.Substring(iPos2, filterStr.IndexOf("[/filterPack]", iPos2) - iPos2);
+					// Its end tag is the one that closes it, past those of the packs nested in it.
+					int iEnd = filterStr.IndexOf("[/filterPack]", iPos2);
+					int iInner = filterStr.IndexOf("[filterPack", iPos2 + 1);
+					while (iInner != -1 && iEnd != -1 && iInner < iEnd)
+					{
+						iEnd = filterStr.IndexOf("[/filterPack]", iEnd + 1);
+						iInner = filterStr.IndexOf("[filterPack", iInner + 1);
+					}
+					string subFilterStr = filterStr.Substring(iPos2, iEnd - iPos2);
 					// A nested pack recurses on its own slice, so its inner [filter] tags are
 					// consumed here and must not be revisited at this level.
 					qcf.addCondition(getQuarfilter(subFilterStr));
-					// Jumping to the closing tag makes the next search start after the pack. The
-					// search finds the first "[/filterPack]" after the opening tag, so a pack
-					// nested two deep closes at the inner pack's end tag.
-					iPos2 = filterStr.IndexOf("[/filterPack]", iPos2);
+					// Jumping to the closing tag makes the next search start after the pack.
+					iPos2 = iEnd;
 
 				}
 				else
@@ -196,7 +202,10 @@ namespace searchFolderUploadTool
 
 					//save fdef to qss
 					Trace.WriteLine("Saving fdef to QSS.", TraceCategory);
-					qrfm.saveFilterDef(qdef);
+					QSSRESULT saved = qrfm.saveFilterDef(qdef);
+					// A store that could not write the definition fails the folder like an error.
+					if (saved != QSSRESULT.S_OK)
+						throw new Exception("The filter definition was not saved :: " + saved);
 
 					Console.WriteLine("Successfully converted folder :: " + qdef.FilterDisplayName);
 					Trace.WriteLine("FDEF to QSS Completed.", TraceCategory);

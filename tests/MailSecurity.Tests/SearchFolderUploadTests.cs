@@ -71,7 +71,9 @@ namespace MailSecurity.Tests
 			string s = "[search junctionJType = OR]";
 			foreach(string word in new string[] { "equals", "less", "lessequal", "greater", "greaterequal", "contains", "unique", "near" })
 				s += "[filter][field]F[/field][operator]" + word + "[/operator][value]" + word + "[/value][/filter]";
-			s += "[filterPack junctionJType = AND][filter][field]G[/field][operator]equals[/operator][value]1[/value][/filter][/filterPack]" +
+			s += "[filterPack junctionJType = AND][filter][field]G[/field][operator]equals[/operator][value]1[/value][/filter]" +
+				"[filterPack junctionJType = OR][filter][field]K[/field][operator]equals[/operator][value]3[/value][/filter][/filterPack]" +
+				"[filter][field]L[/field][operator]equals[/operator][value]4[/value][/filter][/filterPack]" +
 				"[filter][field]H[/field][operator]less[/operator][value]2[/value][/filter][/search]";
 			QuarComplexFilter filter = (QuarComplexFilter)Tool.GetType("searchFolderUploadTool.FilterTool")
 				.GetMethod("getQuarfilter", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { s });
@@ -83,7 +85,9 @@ namespace MailSecurity.Tests
 				new[] { "greater", "GREATER_THAN" }, new[] { "greaterequal", "GREATER_THAN_EQUAL" }, new[] { "contains", "LIKE" },
 				new[] { "unique", "NOT_UNIQUE_TO_QUERY" }, new[] { "near", "LIKE" } })
 				expected += "<filter field=\"F\" operator=\"" + op[1] + "\" value=\"" + op[0] + "\" />";
-			expected += "<filterPack operator=\"AND\"><filter field=\"G\" operator=\"EQUAL\" value=\"1\" /></filterPack>" +
+			expected += "<filterPack operator=\"AND\"><filter field=\"G\" operator=\"EQUAL\" value=\"1\" />" +
+				"<filterPack operator=\"OR\"><filter field=\"K\" operator=\"EQUAL\" value=\"3\" /></filterPack>" +
+				"<filter field=\"L\" operator=\"EQUAL\" value=\"4\" /></filterPack>" +
 				"<filter field=\"H\" operator=\"LESS_THAN\" value=\"2\" /></filterPack>";
 			Assert.Equal(expected, def.FilterDefString);
 		}
