@@ -121,6 +121,7 @@ namespace SelraNix.ML.Remoting
 			// Start returns false before any component is published.
 			for(int i=0;i<retrys;i++)
 			{
+				IChannel[] channelsBefore=ChannelServices.RegisteredChannels;
 				try
 				{
 					System.Diagnostics.Trace.WriteLine("Attempting to start remoting. Retry #"+i,strCat);
@@ -158,6 +159,11 @@ namespace SelraNix.ML.Remoting
 				catch(Exception e)
 				{
 					System.Diagnostics.Trace.WriteLine("Warning: Remoting error: "+e.Message,strCat);
+					// Channels this attempt registered are unregistered, so that the next attempt
+					// can register them again.
+					foreach (IChannel channel in ChannelServices.RegisteredChannels)
+						if(Array.IndexOf(channelsBefore,channel)<0)
+							ChannelServices.UnregisterChannel(channel);
 					if(i==retrys-1)
 					{
 						System.Diagnostics.Trace.WriteLine("Error: Remoting: Give up trying. Exiting",strCat);
@@ -359,7 +365,8 @@ namespace SelraNix.ML.Remoting
 				{
 					System.Diagnostics.Trace.WriteLine("UnloadComponents. Unload:"+uri,strCat);
 					// UnInit runs for every loaded component. One component throwing does not stop
-					// the rest.
+					// the rest. A published component stops taking calls first.
+					RemotingServices.Disconnect(_components[uri] as MarshalByRefObject);
 					IRemotingComponent component_object=_components[uri] as IRemotingComponent;
 					if(component_object!=null)
 						component_object.UnInit();

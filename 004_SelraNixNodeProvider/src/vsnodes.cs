@@ -57,10 +57,13 @@ namespace SelraNix.NodeProvider
 				pluginNames.Add(pluginURI,pluginName);				
 				pluginIndex = Convert.ToInt32(plugins.GetValue("PLUGININDEX",i));
 
-				// Entries are sorted as strings, so the index orders as text, not as a number:
-				// "10;..." sorts before "2;...".
-				engineList.Add(pluginIndex.ToString() + ";" + pluginURI);
+				// Entries are sorted as strings; the index is padded with zeros so that it orders
+				// as a number: "0000000002;..." sorts before "0000000010;...".
+				engineList.Add(pluginIndex.ToString("D10") + ";" + pluginURI);
 			}
+
+			// The plugin list has been read.
+			pluginRule.Close();
 
 			engineList.Sort();
 
