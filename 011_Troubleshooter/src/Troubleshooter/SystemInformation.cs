@@ -1337,7 +1337,7 @@ public partial class SystemInformation : InternalWizardPage
 
 				// These placeholders are filled with registry values read from HKEY_LOCAL_MACHINE
 				// at paths given in the item. A missing key or value leaves the placeholder empty,
-				// and the lookup below then reports n/a.
+				// and the path is looked up as it then reads.
 				if(IISDumpPath.IndexOf("[$WebsiteNum$]") > -1)
 				{
 					 WebsiteNumNode = ClassSubElement1.SelectSingleNode("WebsiteNum");
