@@ -1019,12 +1019,14 @@ namespace LANDETRO.Common.Web.FEViews
 				// getSelectAllBoxesName and the selectAll that takes no button are written in
 				// checkbox mode only.
 				if ((bool)getViewState("checkBoxes") == true)
+				{
 					onLoadScript += "var selectAllItemsBox;" +
 					"if (document.getElementById(getSelectAllBoxesName(\""+this.ID+"\")) != null)\r" +
 					"{" +
 					"selectAllItemsBox=document.getElementById(getSelectAllBoxesName(\""+this.ID+"\")); " +
 					"selectAllItemsBox.onclick= selectAll;" +
 					"}";
+				}
 
 				//this is used for resetting the styles after a postback, to get the id of the item that was checked for multiple selections
 				onLoadScript += "</script>";

@@ -505,8 +505,9 @@ namespace MSecUIMode
 		private void Result_Load(object sender, System.EventArgs e)
 		{
 			// The switch runs on its own thread so Load returns and the dialog can show progress
-			// while files, IIS and services are changed; it changes the controls through Invoke. Because BTN_Close starts disabled and the
-			// form has no control box, the dialog can only be closed after StartSwitch finishes.
+			// while files, IIS and services are changed; it changes the controls through Invoke.
+			// Because BTN_Close starts disabled and the form has no control box, the dialog can
+			// only be closed after StartSwitch finishes.
 			ThreadStart _switch = new ThreadStart(this.StartSwitch);
 			Thread th_switch = new Thread(_switch);
 			th_switch.Start();

@@ -933,9 +933,9 @@ namespace MSecUIMode
 			// gives "x/R". With no site selected the address stays as it is.
 			if(CMB_Sites.Text.LastIndexOf(")") > CMB_Sites.Text.LastIndexOf("("))
 			{
-			RegValues.IISRSSAddress = CMB_Sites.Text.Substring(CMB_Sites.Text.LastIndexOf("(") + 1, 
-			CMB_Sites.Text.LastIndexOf(")") - CMB_Sites.Text.LastIndexOf("(") - 1) + 
-			"/" + TXB_RssVirtualDir.Text;
+				RegValues.IISRSSAddress = CMB_Sites.Text.Substring(CMB_Sites.Text.LastIndexOf("(") + 1, 
+				CMB_Sites.Text.LastIndexOf(")") - CMB_Sites.Text.LastIndexOf("(") - 1) + 
+				"/" + TXB_RssVirtualDir.Text;
 			}
 
 			// Site number fallback order: selected index, then the entry found by FindString on
