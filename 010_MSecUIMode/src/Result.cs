@@ -482,24 +482,25 @@ namespace MSecUIMode
 			{
 				ShowProgress("Failed to apply new settings.");
 				// Leaves the bar at 80 of 120, so a failed run never shows as complete.
-				this.Invoke((MethodInvoker)delegate { SwitchProgress.Value = 80; });
+				SwitchProgress.Invoke((MethodInvoker)delegate { SwitchProgress.Value = 80; });
 				Trace.WriteLine("error: " + exc.Message, TRACECATEGORY);
 			}
-			this.Invoke((MethodInvoker)delegate { BTN_Close.Enabled = true; });
+			BTN_Close.Invoke((MethodInvoker)delegate { BTN_Close.Enabled = true; });
 		}
 
 		/// <summary>
-		/// StartSwitch runs on its own thread; the dialog's controls are changed on the thread
-		/// that made them.
+		/// StartSwitch runs on its own thread; each control is changed through its own Invoke, on
+		/// the thread that made it. Under Mono the dialog itself takes its thread only once Load
+		/// has returned, so its own Invoke would run at once on the switch's thread.
 		/// </summary>
 		private void ShowProgress(string text)
 		{
-			this.Invoke((MethodInvoker)delegate { LBL_Progress.Text = text; });
+			LBL_Progress.Invoke((MethodInvoker)delegate { LBL_Progress.Text = text; });
 		}
 
 		private void StepProgress()
 		{
-			this.Invoke((MethodInvoker)delegate { SwitchProgress.PerformStep(); });
+			SwitchProgress.Invoke(new MethodInvoker(SwitchProgress.PerformStep));
 		}
 
 		private void Result_Load(object sender, System.EventArgs e)
