@@ -63,7 +63,7 @@ sqlite3 "$host/quarfilters.mdb" < "$top/002_SelraNixMLQSSDALJetOleDbQuarFilt/qua
 echo "installed: configuration service rules, quarantine store settings and filter database in $host"
 
 # DLETrans example host: ProductPath is its own folder
-dle="$top/001_SelraNixMLDLETrans/ExampleHost/bin/Debug"
+dle="$top/SelraNix.ML.DLETrans/ExampleHost/bin/Debug"
 cp "$here/registrykey.ini" "$dle/"
 for id in QAS ENG; do
 	mkdir -p "$dle/DLE/$id/outgoing"
