@@ -59,7 +59,7 @@ echo "installed: $root and its registry values"
 host="$top/003_SelraNixMLRemoting/bin/Debug"
 cp "$here/Rules.xml" "$here/QSSSettings.xml" "$host/"
 rm -f "$host/quarfilters.mdb"
-sqlite3 "$host/quarfilters.mdb" < "$top/002_SelraNixMLQSSDALJetOleDbQuarFilt/quarfilterprops.sql"
+sqlite3 "$host/quarfilters.mdb" < "$top/SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters/quarfilterprops.sql"
 echo "installed: configuration service rules, quarantine store settings and filter database in $host"
 
 # DLETrans example host: ProductPath is its own folder
