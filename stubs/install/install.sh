@@ -56,7 +56,7 @@ System.Diagnostics.EventLog.WriteEntry("MailSecurity", "Quarantine store: databa
 echo "installed: $root and its registry values"
 
 # Remoting Host: its settings folder is its own folder
-host="$top/003_SelraNixMLRemoting/bin/Debug"
+host="$top/SelraNix.ML.Remoting/bin/Debug"
 cp "$here/Rules.xml" "$here/QSSSettings.xml" "$host/"
 rm -f "$host/quarfilters.mdb"
 sqlite3 "$host/quarfilters.mdb" < "$top/SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters/quarfilterprops.sql"
