@@ -109,9 +109,9 @@ namespace SelraNix.ML.QSS.DAL.JetOleDb.QuarFilters
 			{
 				nMaintenanceInterval						= 1;
 			}
-			if(nMaintenanceMultiplier < 60000)
+			if(nMaintenanceMultiplier < millisInMinute)
 			{
-				nMaintenanceMultiplier						= 60000;
+				nMaintenanceMultiplier						= millisInMinute;
 			}
 
 			System.Diagnostics.Trace.WriteLine("Maintenance interval: " + nMaintenanceInterval.ToString());

@@ -157,7 +157,7 @@ namespace System.Data.OleDb
 					if(next >= parameters.Count)
 						throw new OleDbException("No value given for one or more required parameters.");
 					string name = "@p" + next;
-					command.Parameters.Add(new SqliteParameter(name, ((DbParameter)parameters[next]).Value ?? DBNull.Value));
+					command.Parameters.Add(new SqliteParameter(name, parameters[next].Value ?? DBNull.Value));
 					next++;
 					token = name;
 				}
