@@ -144,8 +144,8 @@ namespace SelraNix.ML.Remoting
 						}
 						if(channel is System.Runtime.Remoting.Channels.Tcp.TcpChannel)
 						{
-							System.Runtime.Remoting.Channels.Tcp.TcpChannel httpChannel = (System.Runtime.Remoting.Channels.Tcp.TcpChannel) channel;
-							foreach(string uri in httpChannel.GetUrlsForUri(""))
+							System.Runtime.Remoting.Channels.Tcp.TcpChannel tcpChannel = (System.Runtime.Remoting.Channels.Tcp.TcpChannel) channel;
+							foreach(string uri in tcpChannel.GetUrlsForUri(""))
 								urls+=uri+"; ";
 						}
 					} 
