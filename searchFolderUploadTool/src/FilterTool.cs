@@ -77,7 +77,6 @@ namespace searchFolderUploadTool
 		}
 		private static QuarSimpleFilter getSimpleQuarfilter(string filterStr)
 		{
-			QuarSimpleFilter qsf;
 			int iPos1 = filterStr.IndexOf("[field]");
 			int iPos2 = filterStr.IndexOf("[/field]", iPos1);
 			// The offsets 7, 10 and 7 are the lengths of "[field]", "[operator]" and "[value]", so
@@ -109,9 +108,7 @@ namespace searchFolderUploadTool
 			else
 				fe = FILTEROPERATORS.LIKE;
 
-			qsf = new QuarSimpleFilter(fieldName, fe, fieldValue);
-
-			return qsf;
+			return new QuarSimpleFilter(fieldName, fe, fieldValue);
 		}
 
 		/// <summary>
@@ -250,7 +247,7 @@ namespace searchFolderUploadTool
 				{
 					Trace.WriteLine("FEConfig file exists.", TraceCategory);
 					//open xml file using xmldocument
-					bool bfei = false;
+					bool bFeConfigLoaded = false;
 					try
 					{
 						XmlDocument fxml = new XmlDocument();
@@ -258,7 +255,7 @@ namespace searchFolderUploadTool
 						// fetched while loading.
 						fxml.XmlResolver = null;
 						fxml.Load( feConfigFilePath );
-						bfei = true;
+						bFeConfigLoaded = true;
 
 						//attempt to communicate with server
 						Trace.WriteLine("Connecting to Northwind Mailsecurity10 Attendant service...", TraceCategory);
@@ -282,9 +279,9 @@ namespace searchFolderUploadTool
 					}
 					catch (Exception ee)
 					{
-						// bfei tells a load failure apart from a failure after the file was
+						// bFeConfigLoaded tells a load failure apart from a failure after the file was
 						// parsed, so each gets its own message.
-						if (!bfei)
+						if (!bFeConfigLoaded)
 						{
 							Trace.WriteLine("Error Loading XML object from specified feconfig file. Error :: " + ee.Message, TraceCategory);
 							Console.WriteLine("Stopping process, specified feconfig file is malformed.");
