@@ -46,13 +46,13 @@ namespace LANDETRO.Common.Web.FECore
 					// this needs an active HttpContext.
 					string path = HttpContext.Current.Request.MapPath("~/bin/" + loadAssembly);
 					Trace.WriteLine("Trying to load ::" + path, _cat);
-					Assembly asm1 = Assembly.LoadFile(  path );
+					Assembly asm = Assembly.LoadFile(  path );
 					Trace.WriteLine("Assembly loaded.", _cat);
 
-					if(asm1 != null) {
-						Type t1 = asm1.GetType(loadClass);
-						MethodInfo meth = t1.GetMethod(loadMethod);
-						Object objClassInstance = Activator.CreateInstance(t1);
+					if(asm != null) {
+						Type type = asm.GetType(loadClass);
+						MethodInfo meth = type.GetMethod(loadMethod);
+						Object objClassInstance = Activator.CreateInstance(type);
 						Trace.WriteLine("Trying to check xn's childnodes " + xn.InnerXml, _cat);
 						//check for childnodes
 						if(xn.ChildNodes.Count > 0) {
@@ -124,7 +124,6 @@ namespace LANDETRO.Common.Web.FECore
                         if (dynamicNodeList != null)
                         {
                             Trace.WriteLine("Received node list of item count " + dynamicNodeList.Count, _cat);
-                            int i = 0;
                             foreach (XmlNode dynamicLoopNode in dynamicNodeList)
                             {
                                 try
@@ -158,7 +157,6 @@ namespace LANDETRO.Common.Web.FECore
                                 {
                                     Trace.WriteLine("Error adding child ::" + ex.Message, _cat);
                                 }
-                                i++;
                             }
                             Trace.WriteLine("Removing dynamic node xn", _cat);
                             mxn.RemoveChild(xn);
@@ -217,7 +215,6 @@ namespace LANDETRO.Common.Web.FECore
 		public FEConfiguration()
 		{
 			String strCfg = System.Configuration.ConfigurationSettings.AppSettings["XMLPath"];
-			String originalStr = strCfg;
 			
 			// The setting is mapped to a physical path only when it holds '~' or '/' and a request
 			// is active. Otherwise it is used as it stands.
@@ -299,8 +296,8 @@ namespace LANDETRO.Common.Web.FECore
 			if(mainTreeNode != null) {
 				// For a global page, xpath still ends at the folder chain. The parsed node is that
 				// folder node, while the file path comes from Global.
-				parsedTreeNode = (XmlNode) xdConfig.SelectSingleNode(xpath);
-				cloneParsedTreeNode = (XmlNode) originalXdConfig.SelectSingleNode(xpath);
+				parsedTreeNode = xdConfig.SelectSingleNode(xpath);
+				cloneParsedTreeNode = originalXdConfig.SelectSingleNode(xpath);
 
 				if(parsedTreeNode != null) {
 					_parsednode = parsedTreeNode;
@@ -412,7 +409,7 @@ namespace LANDETRO.Common.Web.FECore
 
 			Trace.WriteLine("New ID to be appended as path info: " + highestID, _cat);
 
-			XmlElement node2 = originalXdConfig.CreateElement("Node");
+			XmlElement newNode = originalXdConfig.CreateElement("Node");
 
 			XmlAttribute ImageAttr = originalXdConfig.CreateAttribute("Image");
 			XmlAttribute PageAttr = originalXdConfig.CreateAttribute("Page");
@@ -430,15 +427,15 @@ namespace LANDETRO.Common.Web.FECore
 			// is inserted.
 			parms.InnerXml = ParamsXml;
 			
-			node2.Attributes.Append(ImageAttr);
-			node2.Attributes.Append(NameAttr);
-			node2.Attributes.Append(SubfolderAttr);
-			node2.Attributes.Append(PageAttr);
-			node2.Attributes.Append(ContextMenuNameAttr);
+			newNode.Attributes.Append(ImageAttr);
+			newNode.Attributes.Append(NameAttr);
+			newNode.Attributes.Append(SubfolderAttr);
+			newNode.Attributes.Append(PageAttr);
+			newNode.Attributes.Append(ContextMenuNameAttr);
 			
-			node2.AppendChild(parms);
+			newNode.AppendChild(parms);
 
-			XmlNode retNode = parentNode.InsertBefore(node2, foundNode);
+			XmlNode retNode = parentNode.InsertBefore(newNode, foundNode);
 
 			Trace.WriteLine("Node added, page: " + Page + highestID, _cat);
 
@@ -575,7 +572,6 @@ namespace LANDETRO.Common.Web.FECore
 		{
 			try {
 				String strCfg = System.Configuration.ConfigurationSettings.AppSettings["XMLPath"];
-				String originalStr = strCfg;
 				
 				if(strCfg.IndexOfAny("~/".ToCharArray()) != -1 && HttpContext.Current != null) {
 					strCfg = HttpContext.Current.Request.MapPath(strCfg);

@@ -135,7 +135,7 @@ namespace LANDETRO.Common.Web.FECore
 		public XmlNode MoveNodeUp(XmlNode node, bool save)
 		{
 			// This needs a Page attribute on the node, or the trace line itself throws.
-			Trace.WriteLine("Moving node up: " + ((XmlAttribute)node.Attributes["Page"]).Value, _cat);
+			Trace.WriteLine("Moving node up: " + node.Attributes["Page"].Value, _cat);
 			XmlNode xnode = _config.MoveNodeUp(node, save);
 
 			if(xnode == null) {
@@ -147,7 +147,7 @@ namespace LANDETRO.Common.Web.FECore
 
 		public XmlNode MoveNodeDown(XmlNode node, bool save)
 		{
-			Trace.WriteLine("Moving node down: " + ((XmlAttribute)node.Attributes["Page"]).Value, _cat);
+			Trace.WriteLine("Moving node down: " + node.Attributes["Page"].Value, _cat);
 			XmlNode xnode = _config.MoveNodeDown(node, save);
 
 			if(xnode == null) {
@@ -159,7 +159,7 @@ namespace LANDETRO.Common.Web.FECore
 		
 		public XmlNode MoveNodeTop(XmlNode node, bool save)
 		{
-			Trace.WriteLine("Moving node top: " + ((XmlAttribute)node.Attributes["Page"]).Value, _cat);
+			Trace.WriteLine("Moving node top: " + node.Attributes["Page"].Value, _cat);
 			XmlNode xnode = _config.MoveNodeTop(node, save);
 
 			if(xnode == null) {
@@ -171,7 +171,7 @@ namespace LANDETRO.Common.Web.FECore
 		
 		public XmlNode MoveNodeBottom(XmlNode node, bool save)
 		{
-			Trace.WriteLine("Moving node bottom: " + ((XmlAttribute)node.Attributes["Page"]).Value, _cat);
+			Trace.WriteLine("Moving node bottom: " + node.Attributes["Page"].Value, _cat);
 			XmlNode xnode = _config.MoveNodeBottom(node, save);
 
 			if(xnode == null) {

@@ -84,10 +84,9 @@ namespace LANDETRO.Common.Web.FECore
 					return;
 				}
 
-				WindowsImpersonationContext impersonateContext = null;
 				// The permission checks run as the request's Windows user, and Undo in the finally
 				// block always brings back the process identity.
-				impersonateContext = ((WindowsIdentity) pri.Identity).Impersonate();
+				WindowsImpersonationContext impersonateContext = ((WindowsIdentity) pri.Identity).Impersonate();
 				try
 				{
 					// path is set only when the file was missing and directories were verified, so
