@@ -228,23 +228,23 @@ namespace LANDETRO.Common.Web.FEViews
             // state is on, because those entries are then null.
             if ((bool)getViewState("multipleSelection") == true)
             {
-                rdmCol.HeaderTemplate = (System.Web.UI.ITemplate)this.Page.LoadTemplate("reqColHead12.ascx");
+                rdmCol.HeaderTemplate = this.Page.LoadTemplate("reqColHead12.ascx");
             }
             else
             {
-                rdmCol.HeaderTemplate = (System.Web.UI.ITemplate)this.Page.LoadTemplate("reqColHead2.ascx");
+                rdmCol.HeaderTemplate = this.Page.LoadTemplate("reqColHead2.ascx");
             }
 
             rdmCol.HeaderStyle.CssClass = "optiontable_cell_header";
 
             if ((bool)getViewState("checkBoxes") == true)
             {
-                rdmCol.ItemTemplate = (System.Web.UI.ITemplate)this.Page.LoadTemplate("reqColItem2.ascx");
+                rdmCol.ItemTemplate = this.Page.LoadTemplate("reqColItem2.ascx");
                 rdmCol.ItemStyle.CssClass = "optiontable_cell_item";
             }
             else
             {
-                rdmCol.ItemTemplate = (System.Web.UI.ITemplate)this.Page.LoadTemplate("reqColItem1.ascx");
+                rdmCol.ItemTemplate = this.Page.LoadTemplate("reqColItem1.ascx");
                 rdmCol.ItemStyle.CssClass = "optiontable_cell_item";
             }
             // The selection column always goes first. Its marker sort expression "no^_sort" lets
@@ -502,10 +502,7 @@ namespace LANDETRO.Common.Web.FEViews
 				}
 			}
 			
-			string styleScript;
-				
-			styleScript = "";
-			styleScript = "<script language=\"javascript\">\r";
+			string styleScript = "<script language=\"javascript\">\r";
 			styleScript += this.javascriptArrayString;
 			styleScript += "</script>";
 
@@ -1010,9 +1007,7 @@ namespace LANDETRO.Common.Web.FEViews
 
 			if (this.numTableItems > 1)
 			{
-				string onLoadScript = "";
-			
-				onLoadScript = "<script language=\"javascript\">\r";
+				string onLoadScript = "<script language=\"javascript\">\r";
 				// Wiring runs only after the row and style scripts. The onLoad function and the
 				// ID_itemStyleArray variables must already be defined when this block executes.
 				onLoadScript += "onLoad(\"" + this.ID + "\"," + this.ID + "_itemStyleArray," + this.ID + "_itemSelectedStyleArray);";
