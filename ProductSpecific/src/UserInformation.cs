@@ -32,7 +32,7 @@ namespace ProductSpecific
 		private System.Windows.Forms.TextBox txtFax;
 		private System.Windows.Forms.Label lblEmailAddress;
 		private System.Windows.Forms.TextBox txtEmailAddress;
-		private System.Windows.Forms.Label lblDateOfPruchase;
+		private System.Windows.Forms.Label lblDateOfPurchase;
 		private System.Windows.Forms.Label lblPlaceOfPurchase;
 		private System.Windows.Forms.TextBox txtPlaceOfPurchase;
 		private System.Windows.Forms.DateTimePicker dtpDateOfPurchase;
@@ -113,9 +113,7 @@ namespace ProductSpecific
 			lblTelephone.Text = LocalQuestionsMngr.GetString("Telephone");
 			lblFax.Text = LocalQuestionsMngr.GetString("Fax");
 			lblEmailAddress.Text = LocalQuestionsMngr.GetString("Email Address");
-			// The field is spelled lblDateOfPruchase throughout; renaming it means changing the
-			// designer code as well.
-			lblDateOfPruchase.Text = LocalQuestionsMngr.GetString("Date of Purchase");
+			lblDateOfPurchase.Text = LocalQuestionsMngr.GetString("Date of Purchase");
 			lblPlaceOfPurchase.Text = LocalQuestionsMngr.GetString("Place of Purchase");
 		}
 
@@ -157,7 +155,7 @@ namespace ProductSpecific
             this.txtFax = new System.Windows.Forms.TextBox();
             this.lblEmailAddress = new System.Windows.Forms.Label();
             this.txtEmailAddress = new System.Windows.Forms.TextBox();
-            this.lblDateOfPruchase = new System.Windows.Forms.Label();
+            this.lblDateOfPurchase = new System.Windows.Forms.Label();
             this.lblPlaceOfPurchase = new System.Windows.Forms.Label();
             this.txtPlaceOfPurchase = new System.Windows.Forms.TextBox();
             this.dtpDateOfPurchase = new System.Windows.Forms.DateTimePicker();
@@ -297,15 +295,15 @@ namespace ProductSpecific
             this.txtEmailAddress.TabIndex = 15;
             this.txtEmailAddress.Text = "";
             // 
-            // lblDateOfPruchase
+            // lblDateOfPurchase
             // 
-            this.lblDateOfPruchase.BackColor = System.Drawing.SystemColors.Control;
-            this.lblDateOfPruchase.ImeMode = System.Windows.Forms.ImeMode.NoControl;
-            this.lblDateOfPruchase.Location = new System.Drawing.Point(24, 264);
-            this.lblDateOfPruchase.Name = "lblDateOfPruchase";
-            this.lblDateOfPruchase.Size = new System.Drawing.Size(152, 16);
-            this.lblDateOfPruchase.TabIndex = 16;
-            this.lblDateOfPruchase.Text = "Date of Purc&hase";
+            this.lblDateOfPurchase.BackColor = System.Drawing.SystemColors.Control;
+            this.lblDateOfPurchase.ImeMode = System.Windows.Forms.ImeMode.NoControl;
+            this.lblDateOfPurchase.Location = new System.Drawing.Point(24, 264);
+            this.lblDateOfPurchase.Name = "lblDateOfPurchase";
+            this.lblDateOfPurchase.Size = new System.Drawing.Size(152, 16);
+            this.lblDateOfPurchase.TabIndex = 16;
+            this.lblDateOfPurchase.Text = "Date of Purc&hase";
             // 
             // lblPlaceOfPurchase
             // 
@@ -361,7 +359,7 @@ namespace ProductSpecific
             this.Controls.Add(this.dtpDateOfPurchase);
             this.Controls.Add(this.lblPlaceOfPurchase);
             this.Controls.Add(this.txtPlaceOfPurchase);
-            this.Controls.Add(this.lblDateOfPruchase);
+            this.Controls.Add(this.lblDateOfPurchase);
             this.Controls.Add(this.lblEmailAddress);
             this.Controls.Add(this.txtEmailAddress);
             this.Controls.Add(this.lblFax);
@@ -394,7 +392,7 @@ namespace ProductSpecific
             this.Controls.SetChildIndex(this.lblFax, 0);
             this.Controls.SetChildIndex(this.txtEmailAddress, 0);
             this.Controls.SetChildIndex(this.lblEmailAddress, 0);
-            this.Controls.SetChildIndex(this.lblDateOfPruchase, 0);
+            this.Controls.SetChildIndex(this.lblDateOfPurchase, 0);
             this.Controls.SetChildIndex(this.txtPlaceOfPurchase, 0);
             this.Controls.SetChildIndex(this.lblPlaceOfPurchase, 0);
             this.Controls.SetChildIndex(this.dtpDateOfPurchase, 0);
