@@ -426,9 +426,8 @@ namespace MSecUIMode
         private int GetDwordRegistryEntry(string key, string rValue)
         {
             RegistryKey rKey = Microsoft.Win32.Registry.LocalMachine;
-            string keyToUse = key;
 
-            RegistryKey md = rKey.OpenSubKey(keyToUse);
+            RegistryKey md = rKey.OpenSubKey(key);
 
             // Keys are always read under HKEY_LOCAL_MACHINE, so the paths given must be relative
             // to that hive.
@@ -446,11 +445,10 @@ namespace MSecUIMode
         private void SetDwordRegistryEntry(string key, string rValue, int val)
         {
             RegistryKey rKey = Microsoft.Win32.Registry.LocalMachine;
-            string keyToUse = key;
             
             // The key is opened writable, which needs rights to HKEY_LOCAL_MACHINE, and it is
             // never created here; it has to exist already.
-            RegistryKey md = rKey.OpenSubKey(keyToUse, true);
+            RegistryKey md = rKey.OpenSubKey(key, true);
             try
             {
                 md.SetValue(rValue, val);

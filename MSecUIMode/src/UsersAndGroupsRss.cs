@@ -354,11 +354,10 @@ namespace MSecUIMode
 
 			// The crossRef objects in the Partitions container of the configuration naming context
 			// map a domain DN to its NetBIOS name.
-			DirectoryEntry DE=new DirectoryEntry("LDAP://CN=Partitions,"+rootDSE.Properties["configurationNamingContext"].Value.ToString());
-			DirectoryEntry de=DE;
+			DirectoryEntry partitions=new DirectoryEntry("LDAP://CN=Partitions,"+rootDSE.Properties["configurationNamingContext"].Value.ToString());
 			string filter="(&(objectCategory=crossref)(nCName=" + adFullUserDomain + "))";
 			
-			getDomainName=new DirectorySearcher(de, filter, new string[] {"nETBIOSName"}, SearchScope.Subtree);
+			getDomainName=new DirectorySearcher(partitions, filter, new string[] {"nETBIOSName"}, SearchScope.Subtree);
 				
 			try
 			{
@@ -376,7 +375,7 @@ namespace MSecUIMode
 		private System.Windows.Forms.ListViewItem CreateListViewItem(CubicOrange.Net.DsObjectPickerWrapper.ADObject userObject)
 		{
 			
-			System.DirectoryServices.DirectoryEntry user=new DirectoryEntry((string)userObject.UPN);
+			System.DirectoryServices.DirectoryEntry user=new DirectoryEntry(userObject.UPN);
 			string userdomain=Environment.MachineName;
 			string username="";
 			// WinNT paths use the machine name as the domain. Directory paths use the NetBIOS
