@@ -641,8 +641,7 @@ namespace LANDETRO.Common.Web.FEViews
 				}
 				else
 				{
-					string tempOnLoad = onLoad;
-					onLoad = tempOnLoad+"function rowSelected(cb)\r" +
+					onLoad += "function rowSelected(cb)\r" +
 						 "{\r" +
 						 "var table = document.getElementById(\""+this.ID+"\");\r" +
 						 "var rows = table.getElementsByTagName(\"tr\");\r" +
