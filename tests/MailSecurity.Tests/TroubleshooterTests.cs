@@ -41,11 +41,6 @@ namespace MailSecurity.Tests
 			return dir + "troublecfg.xml";
 		}
 
-		static string Class(string heading, string items)
-		{
-			return "<Class><Heading>" + heading + "</Heading>" + items + "</Class>";
-		}
-
 		const string Sections =
 			"<Class><Heading>EI</Heading><item><key checked=\"1\">PATH</key><key checked=\"0\">HOME</key><key checked=\"1\">MS_TEST_UNSET</key></item></Class>" +
 			"<Class><Heading>NI</Heading><item><app>echo</app><params>network ok</params></item></Class>" +
