@@ -11,7 +11,7 @@ namespace MSecUIMode
 	/// </summary>
 	public class RegistryValues
 	{
-		string _csPath;
+		string _selraNixPath;
 		string _msPath;		
 		string _virtualDir;
 		string _rssVirtualDir;
@@ -35,7 +35,7 @@ namespace MSecUIMode
 			// defaults.
 			try
 			{								
-				_csPath = GetRegistryEntry(false,"","Path");
+				_selraNixPath = GetRegistryEntry(false,"","Path");
 				_msPath = GetRegistryEntry(true,"","Path");				
 				_virtualDir = this.GetRegistryEntry(true,"","VirtualDir");
 				_rssVirtualDir = this.GetRegistryEntry(true,"","RssVirtualDir");
@@ -125,9 +125,8 @@ namespace MSecUIMode
 			{
 				subKey.SetValue(rValueName,rValue);
 			}
-			catch(Exception e1)
+			catch(Exception)
 			{
-                string message = e1.Message;
 				// A missing key or a refused write makes WriteRegistryEntries return false.
 				throw;
 			
@@ -144,7 +143,7 @@ namespace MSecUIMode
 		{
 			get
 			{
-				return _csPath;
+				return _selraNixPath;
 			}
 		}
 
